@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or methods of its own.
+/// </summary>
+public class PushPluginiOS : MonoBehaviour {}
