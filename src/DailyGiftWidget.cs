@@ -1,11 +1,9 @@
 using System;
 using UnityEngine;
-using SimpleJSON;
 using TaldaRio.Extensions;
 using PriroVio;
 using Facebook;
 
-using PurchaseHelperLib;
 
 using TaldaRio;
 

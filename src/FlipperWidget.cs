@@ -1,6 +1,5 @@
 using UnityEngine;
 using TaldaRio;
-using DarkFlow;
 
 public class FlipperWidget : Node
 {

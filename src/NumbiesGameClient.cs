@@ -21,6 +21,16 @@ public class NumbiesGameClient : GameClient
 
     public bool PlayTutorial;
 
+	protected override IShouter SpawnShouter()
+	{
+		return PersistentSingleton<NumbiesShouter, HideInHierarchy>.GetInstance();
+	}
+
+	protected override IAnimationManager SpawnAnimationManager()
+	{
+		return PersistentSingleton<NumbiesAnimationManager, ShowInHierarchy>.GetInstance();
+	}
+
     public void RequestRoomList()
 	{
 		SFSObject data = SFSObject.NewInstance();

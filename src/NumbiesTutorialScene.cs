@@ -417,7 +417,7 @@ public class NumbiesTutorialScene : TaldaRio.Scene
 				// Shown only once, on step 7, and only for users in the "INTERMEDIATE_POPUP" A/B
 				// group.
 				if(step == 7 && GameController.GetGlobalString("testAB.tutorial." + gameClient.Player.UserVariables.GetTestABCValue().ToString(), string.Empty) == "INTERMEDIATE_POPUP") {
-					OpenPopup<PopupGeneric>(p => { p.Init(Locales.GetInstance().Get("PopupGeneric.EndTutorial.Title"), Locales.GetInstance().Get("PopupGeneric.EndTutorial.Desc"));
+					OpenPopup<PopupGeneric>(p => { p.Init(Locales.GetInstance().Get("PopupGeneric.EndTutorial.Title"), Locales.GetInstance().Get("PopupGeneric.EndTutorial.Desc"), 2);
 						p.buttonAccept.OnTouched = _ => {
 							//Analytics 
 							PersistentSingleton<PSDeltaDNA, HideInHierarchy>.Instance.SendEvent(

@@ -717,15 +717,15 @@ public class PopupCreateGame : Popup
 		{
 			if(privateGame && !hasPrivateGameItem)
 			{
-				gameClient.RequestStoreBuy(privateGameItem, useCredits ? CurrencyType.CRD : CurrencyType.COIN);
+				gameClient.RequestStoreBuy(privateGameItem, useCredits ? CurrencyType.Credits : CurrencyType.Coins);
 			}
 			else if(pairsGame && !hasPairsGameItem)
 			{
-				gameClient.RequestStoreBuy(pairsGameItem, useCredits ? CurrencyType.CRD : CurrencyType.COIN);
+				gameClient.RequestStoreBuy(pairsGameItem, useCredits ? CurrencyType.Credits : CurrencyType.Coins);
 			}
 			else if (fastGame && !hasFastGameItem)
 			{
-				gameClient.RequestStoreBuy(fastGameItem, useCredits ? CurrencyType.CRD : CurrencyType.COIN);
+				gameClient.RequestStoreBuy(fastGameItem, useCredits ? CurrencyType.Credits : CurrencyType.Coins);
 			}
 			else
 			{

@@ -34,7 +34,7 @@ public class PopupDailyBonus : Popup
 		Button butInvite = GetChildButton("ButtonInvite");
 		if(butInvite != null) {
 			butInvite.OnTouched += delegate (Button Button) {
-				if (Extensions.GetSocialExt.IsGetSocialReady) {
+				if (TaldaRio.Extensions.GetSocialExt.IsGetSocialReady) {
 					OpenPopup<PopupSmartInvites>(p => {
 						p.Init();
 					});

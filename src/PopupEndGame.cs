@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TaldaRio;
+using TaldaRio.Extensions;
 using Sfs2X.Core;
 using UnityEngine;
 

@@ -41,7 +41,7 @@ public class PopupLobbyChallenge : Popup
 		// The invite by name goes out before the room request; both use the same rival.
 		PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.GetInstance().Client.RequestInvite(rivalName);
 		// The world is sent as "M" and its number, e.g. world 1 becomes "M1".
-		numbiesGameClient.RequestRoomNew(betCoins, boardDeep, "M" + world, rival, fast);		
+		numbiesGameClient.RequestRoomNew(betCoins, boardDeep, "M" + world, rival, fast, false);		
 		Close();
 	}
 }

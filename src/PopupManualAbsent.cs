@@ -1,6 +1,6 @@
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.Interpolator;
+using static TaldaRio.Interpolator;
 using TaldaRio.Extensions;
 
 /// <summary>
@@ -67,7 +67,7 @@ public class PopupManualAbsent : Popup
 	
 	public void Dismiss()
 	{
-		PersistentSingleton<GameController>.Instance.Client.RequestManualAbsent(false);
+		PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Client.RequestManualAbsent(false);
 		
 		var gameScene = CurrentScene as GameScene;
 		if(gameScene != null) gameScene.ManualAbsentActive = false;

@@ -77,14 +77,14 @@ public class PopupNumbiesChooseRival : TaldaRio.Popup
 	
 	/// <summary>
 	/// Must run before the opponents reply arrives, because OnReceivedOpponents adds to allList,
-	/// which is created here. Friend boxes are only built for a logged-in player with at least one
+	/// which is created here. Friend boxes are only built for a Facebook player with at least one
 	/// friend.
 	/// </summary>
 	public void Init(List<Friend> listPlayers)
 	{
 		friendListWidget = new List<NumbiesRivalBoxWidget>();
 		allList = new List<NumbiesRivalBoxWidget>();
-		if(TaldaRio.PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == Connection.LoginType.Logged && listPlayers.Count > 0)
+		if(TaldaRio.PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook && listPlayers.Count > 0)
 		{
 			InitPlayersList(listPlayers);
 		}

@@ -1,4 +1,3 @@
-using JsonFx.Json;
 using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;
 using System;

@@ -39,7 +39,7 @@ public class TopMenu: Node
 		for (int i = 0; i<4; i++)
 		{
 			playerBoxes.Add(GetChildGameObject("PlayerBox"+i));
-			playerBoxes[i].GetComponent<WidgetSmallPlayerBox>().Init(GameController.Instance.CurrentScene);
+			playerBoxes[i].GetComponent<WidgetSmallPlayerBox>().Init(GameController.Instance.CurrentScene as GameScene);
 		}
 
 		// Box 0's starting local position is reused as the parking spot for every box and versus

@@ -1,7 +1,5 @@
-using TalsaVikEnums;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.UI;
 using UnityEngine;
 
 public class WidgetFriendBar : Button

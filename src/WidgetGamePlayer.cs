@@ -38,7 +38,7 @@ public class WidgetGamePlayer : WidgetContainer
 			if(this.idPlayer != idPlayer || !hasAvatar) {
 			    if (idPlayer > 0)
 			    {
-			       avatar.InitImage(idPlayer, .555f, .555f, 0f, new Vector2(0.3f, 0f));
+			       avatar.InitImage(idPlayer, .555f, .555f, 0f, new Vector2(0.3f, 0f), avatar.renderer.sortingLayerName, avatar.renderer.sortingOrder - 1);
 			    }
 			    else
 			    {

@@ -5,8 +5,6 @@
 using UnityEngine;
 using System;
 using TaldaRio;
-using Extensions;
-using GameExtensions;
 
 /// <summary>
 /// One row of the lobby list: shows the rival in the left slot and the local player in the right,
@@ -122,11 +120,11 @@ public class WidgetLobbyGame : WidgetContainer
 		TimeSpan ts = new TimeSpan ((long) (ss * 10000000));
 		// Days are folded into hours, so 1 day 3 hours shows as "27" hours.
 		if (ts.Days > 0 || ts.Hours > 0)
-			return string.Format ("{0,2:D2} ", ts.Days * 24 + ts.Hours) + PersistentSingleton<Locales>.GetInstance ().Get ("Time.Hours");
+			return string.Format ("{0,2:D2} ", ts.Days * 24 + ts.Hours) + PersistentSingleton<Locales, HideInHierarchy>.GetInstance ().Get ("Time.Hours");
 		if (ts.Minutes > 0)
-			return string.Format ("{0,2:D2} ", ts.Minutes) + PersistentSingleton<Locales>.GetInstance ().Get ("Time.Minutes");
+			return string.Format ("{0,2:D2} ", ts.Minutes) + PersistentSingleton<Locales, HideInHierarchy>.GetInstance ().Get ("Time.Minutes");
 		if (ts.Seconds > 0)
-			return string.Format ("{0,2:D2} ", ts.Seconds) + PersistentSingleton<Locales>.GetInstance ().Get ("Time.Seconds");
+			return string.Format ("{0,2:D2} ", ts.Seconds) + PersistentSingleton<Locales, HideInHierarchy>.GetInstance ().Get ("Time.Seconds");
 		// A zero or negative remainder falls through every branch and shows "0".
 		return "0";
 	}
@@ -197,11 +195,11 @@ public class WidgetLobbyGame : WidgetContainer
 				if (gameData.Winners.Length > 1) {
 					//empate
 					spriteGameEnded.SetSprite ("Vs-" + GetModality (gameData.Mode));
-					labelEndGame.text = PersistentSingleton<Locales>.GetInstance ().Get ("WidgetLobbyGame.EndGame.Draw");
+					labelEndGame.text = PersistentSingleton<Locales, HideInHierarchy>.GetInstance ().Get ("WidgetLobbyGame.EndGame.Draw");
 				} else {
 					//Gana
 					spriteGameEnded.SetSprite ("winner");
-					labelEndGame.text = PersistentSingleton<Locales>.GetInstance ().Get ("WidgetLobbyGame.EndGame.Win");
+					labelEndGame.text = PersistentSingleton<Locales, HideInHierarchy>.GetInstance ().Get ("WidgetLobbyGame.EndGame.Win");
 				}
 				
 				// The bag is split with integer division among the winners. For example, a bag of
@@ -212,7 +210,7 @@ public class WidgetLobbyGame : WidgetContainer
 				//Pierde
 				
 				spriteGameEnded.SetSprite ("Lose-" + GetModality (gameData.Mode));
-				labelEndGame.text = PersistentSingleton<Locales>.GetInstance ().Get ("WidgetLobbyGame.EndGame.Lose");
+				labelEndGame.text = PersistentSingleton<Locales, HideInHierarchy>.GetInstance ().Get ("WidgetLobbyGame.EndGame.Lose");
 				shader = "Assets/Pressets/Fonts/GreyWhiteOutline.asset";
 				labelEndGame.GetComponent<CustomShader>().Preset = Resources.LoadAssetAtPath(shader, typeof(ShaderPreset)) as ShaderPreset;
 				labelEndGamePrice.text = "-" + gameData.Coins.ToString ();

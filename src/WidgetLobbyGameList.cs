@@ -6,8 +6,6 @@ using UnityEngine;
 using System;
 using TaldaRio;
 using TaldaRio.Extensions;
-using Extensions;
-using GameExtensions;
 using System.Collections.Generic;
 using Sfs2X;
 using Sfs2X.Entities.Data;
@@ -143,7 +141,7 @@ public class WidgetLobbyGameList : WidgetContainer
 		//status: 1 finalizada, 0 en juego
 		if (gameData.Finished) {
 			//Partidas finalizadas mezcladas he incluyendo clabicas y relmpago
-			if (gameData.Mode == NumbiesGameClient.WorldTypes.Classic || gameData.Mode == numbiesGameClient.WorldType)
+			if (gameData.Mode == NumbiesGameClient.WorldTypes.None || gameData.Mode == numbiesGameClient.WorldType)
 				listFinished.Add (gameData);
 			return;
 		}
@@ -152,7 +150,7 @@ public class WidgetLobbyGameList : WidgetContainer
 		if ((gameData.Player1.Leave && gameData.Player1.Id == gameClient.GetPlayerTalsavikId()) || 
 			(gameData.Player2 != null && gameData.Player2.Leave && gameData.Player2.Id == gameClient.GetPlayerTalsavikId())) {
 			//Partidas finalizadas mezcladas he incluyendo clabicas y relmpago
-			if (gameData.Mode == NumbiesGameClient.WorldTypes.Classic || gameData.Mode == numbiesGameClient.WorldType)
+			if (gameData.Mode == NumbiesGameClient.WorldTypes.None || gameData.Mode == numbiesGameClient.WorldType)
 				listFinished.Add (gameData);
 			return;
 		}

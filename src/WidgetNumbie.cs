@@ -108,7 +108,7 @@ public class WidgetNumbie : TaldaRio.Button
 		if (isEnabled) {
 			animationNumbie.SetBool ("Pressed", true); //Pause animation
 			
-			PersistentSingleton<AudioManager>.GetInstance().PlaySound("Numbies/Audio/Sounds/press");
+			PersistentSingleton<AudioManager, ShowInHierarchy>.GetInstance().PlaySound("Numbies/Audio/Sounds/press");
 		}
 	}
 	
@@ -212,10 +212,10 @@ public class WidgetNumbie : TaldaRio.Button
 		}
 		
 		if (explosion) {
-			PersistentSingleton<AudioManager>.GetInstance ().PlaySound ("Numbies/Audio/Sounds/" + prefix + soundExplosion1Sufix);
-			PersistentSingleton<AudioManager>.GetInstance ().PlaySound ("Numbies/Audio/Sounds/" + prefix + soundExplosion2Sufix);
+			PersistentSingleton<AudioManager, ShowInHierarchy>.GetInstance ().PlaySound ("Numbies/Audio/Sounds/" + prefix + soundExplosion1Sufix);
+			PersistentSingleton<AudioManager, ShowInHierarchy>.GetInstance ().PlaySound ("Numbies/Audio/Sounds/" + prefix + soundExplosion2Sufix);
 		} else {
-			PersistentSingleton<AudioManager>.GetInstance ().PlaySound ("Numbies/Audio/Sounds/" + prefix + soundPressSufix);
+			PersistentSingleton<AudioManager, ShowInHierarchy>.GetInstance ().PlaySound ("Numbies/Audio/Sounds/" + prefix + soundPressSufix);
 		}
 		
 		yield return null;

@@ -17,7 +17,7 @@ public class InboxCornerMenuButton : NotificationsButton
 
 	protected override int GetNotificationNumber()
 	{
-		return PersistentSingleton<PSPluginController>.Instance.InboxController.UnreadCount;
+		return PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.InboxController.UnreadCount;
 	}
 }
 
@@ -60,12 +60,12 @@ public class WidgetMessageBar : InboxMessageWidget
 	{
 		ShowDialog("Delete message", "Do you really want to delete the following messgae?\n\n" + Message.MessageData.GetTitle(), res => 
 		                              {
-			// Removal needs both OK and CanBeDeleted. The message's own OnDelete hook runs before
+			// Removal needs both Accept and CanBeDeleted. The message's own OnDelete hook runs before
 			// it leaves the inbox.
-			if (res == PopupGeneric.ResultCode.OK && Message.MessageData.CanBeDeleted()) 
+			if (res == PopupGeneric.ResultCode.Accept && Message.MessageData.CanBeDeleted()) 
 			{
 				Message.MessageData.OnDelete();
-				PersistentSingleton<PSPluginController>.Instance.InboxController.RemoveMessage(Message.MessageData.GetId());
+				PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.InboxController.RemoveMessage(Message.MessageData.GetId());
 			}
 		}, true, false, "InboxDeleteMsg");
 	}

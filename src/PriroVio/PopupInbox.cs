@@ -282,9 +282,9 @@ namespace PriroVio
         private void DeleteAll()
         {
             base.ShowDialog("Delete all messages", "Do you really want to delete all messages? This action can not be undone.", delegate (PopupGeneric.ResultCode res) {
-                if (res == PopupGeneric.ResultCode.Yes)
+                if (res == PopupGeneric.ResultCode.Accept)
                 {
-                    // Only a confirmed Yes deletes; the resulting OnMessageRemoved events rebuild
+                    // Only a confirmed Accept deletes; the resulting OnMessageRemoved events rebuild
                     // the list.
                     PSPluginController.Instance.InboxController.RemoveAllMessages();
                 }

@@ -5,7 +5,6 @@ using UnityEngine;
 
 using TaldaRio;
 using TaldaRio.Extensions;
-using SmartFoxClientAPI.Data;
 
 namespace PriroVio
 {
@@ -301,7 +300,7 @@ namespace PriroVio
 		 */
 		public void Consume()
 		{
-			PSPluginController pspc = PersistentSingleton<PSPluginController>.Instance;
+			PSPluginController pspc = PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance;
 			pspc.InboxController.RemoveMessage(GetId());
 
 			// Set after removal from the inbox, so any later Execute returns Error.
@@ -336,7 +335,7 @@ namespace PriroVio
 		{
 			// All four must hold: the controller is accepting messages, the scene matches
 			// Location, the action exists and agrees, and the scene is free.
-			return PersistentSingleton<PSPluginController>.Instance.PushController.CanProcessMessages()
+			return PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.PushController.CanProcessMessages()
 				&& IsCorrectLocation()
 				&& action != null && action.CanBeProcessed()
 				&& SceneCanProcess();
@@ -393,7 +392,7 @@ namespace PriroVio
 		
 		public bool IsPersistent() {
 			// A toast Message is not kept; every other message is.
-			return !(ActionType == PushActionType.Message && Data.GetBool("toast"));
+			return !(ActionType == PushActionType.Message && Data.GetBool("toast", false));
 		}
 		
 		/**
@@ -403,7 +402,7 @@ namespace PriroVio
 		public bool ProcessOnNotifation() {
 			// Returns false only for a toast Message. A non-toast Message is marked partially
 			// consumed here so that Execute skips its action later.
-			bool processed = !(ActionType == PushActionType.Message && Data.GetBool("toast"));
+			bool processed = !(ActionType == PushActionType.Message && Data.GetBool("toast", false));
 			if (processed && ActionType == PushActionType.Message)
 			{
 				partiallyConsumed = true;
@@ -422,7 +421,7 @@ namespace PriroVio
 		
 		public void OnNotify() {
 			// A toast is queued as soon as it arrives, and is marked partially consumed first.
-			if (ActionType == PushActionType.Message && Data.GetBool("toast"))
+			if (ActionType == PushActionType.Message && Data.GetBool("toast", false))
 			{
 				partiallyConsumed = true;
 				ProcessMessage();
@@ -471,7 +470,7 @@ namespace PriroVio
 				return false;
 			}
 
-			PersistentSingleton<PSPluginController>.Instance.PushController.AddPendingPushMessage(this);
+			PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.PushController.AddPendingPushMessage(this);
 			return true;
 		}
 

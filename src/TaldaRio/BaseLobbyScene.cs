@@ -301,7 +301,7 @@ namespace TaldaRio
 			{
 				p.Init(	PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("PopupGeneric.ChallengeReceiveTitle"),
 					PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("PopupGeneric.ChallengeReceiveDesc", inviter, players, coins),
-					PopupGeneric.ContentType.ButtonsAcceptCancel);
+					2);
 				
 				p.buttonAccept.OnTouched = delegate(Button sender)
 				{
@@ -344,7 +344,7 @@ namespace TaldaRio
 			// A missing ranking array means the ranking service is unavailable.
 			if (params_ranking == null)
 			{
-				ShowErrorMessage("Ranking is out of service");
+				ShowErrorMessage("Ranking is out of service", PopupError.FeedbackType.Error, false);
 				return;
 			}
 			

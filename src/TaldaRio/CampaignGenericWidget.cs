@@ -1,6 +1,5 @@
 using System;
 using TaldaRio;
-using TaldaRio.Interpolator;
 using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;
 using UnityEngine;

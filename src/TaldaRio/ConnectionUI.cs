@@ -50,7 +50,7 @@ namespace TaldaRio
             TalsavikConnection conn = GameController.Instance.Connection;
             if (!actionTaken && !conn.HasRunningJob() && !conn.IsConnectionReady())
             {
-              GameController.Instance.WaitForSecondsAndExec(2f, ShowReconnectPopup);
+              GameController.Instance.WaitForSecondAndExec(2f, _ => ShowReconnectPopup());
             }
           }
           catch { };
@@ -74,7 +74,7 @@ namespace TaldaRio
           p.Close();
         };
       }, 
-      onPreDestroy: null, uniqueId: "PopupReconnecting");
+      onPreDestroy: null, tag: "PopupReconnecting");
     }
 
     static void GoToLoginAndError(string key)
@@ -83,7 +83,7 @@ namespace TaldaRio
       {
         if(!s.IsLogin)
         {
-          s.SetFrontendError(Locales.Instance.Get(key));
+          s.SetFrontendError(Locales.Instance.Get(key), -1);
           s.TravelToScene("LoginScene");
         }
         else

@@ -2,6 +2,7 @@ namespace TaldaRio
 {
 	using UnityEngine;
 	using System;
+	using TaldaRio.Extensions;
 
 	/// <summary>
 	/// Class that manages the custom slider used by the CreateGamePopup.

@@ -1,7 +1,6 @@
 using System;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Interpolator;
 using UnityEngine;
 
 namespace TaldaRio

@@ -650,7 +650,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 	public bool IsPlayerInRoom(int playerId)
 	{
 		Room room = smartfox.LastJoinedRoom;
-		User user = room.GetUserById(playerId);
+		Sfs2X.Entities.User user = room.GetUserById(playerId);
 		return user != null;
 	}
 
@@ -1183,7 +1183,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 				{
 					// Gender is reset on every login that carries data, so an earlier account's
 					// value is never kept.
-					Player.Gender = Player.GenderType.Undefined;
+					Player.Gender = Player.GenderType.Unknown;
 				}
 
 				if (parms.ContainsKey("mc"))
@@ -1379,7 +1379,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 
 			if (Player != null && evt.Params.Contains("changedVars"))
 			{
-				Player.UpdateUservariables(user, ((ArrayList) evt.Params["changedVars"]).To<string>());
+				Player.UpdateUserVariables(user, ((ArrayList) evt.Params["changedVars"]).To<string>());
 			}
 		}
 	}
@@ -1703,7 +1703,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 			{
 				if (accept)
 					RequestResendValidationMail();
-			}, showCancel: true);
+			});
 
 			return;
 		}

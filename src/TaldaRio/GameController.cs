@@ -7,6 +7,7 @@ using UnityEngine;
 using XUPorterJSON;
 
 using TaldaRio.Extensions;
+using Logger = TaldaRio.Debugging.Logger;
 
 namespace TaldaRio
 {

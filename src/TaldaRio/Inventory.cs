@@ -18,7 +18,7 @@ namespace TaldaRio
 			Items = obj.GetArray("inventory").NullChain(a => InventoryItem.CreateFromArray(a));
 			RequestId = obj.GetInt("c");
 			// Scope stays null when the "s" key is missing.
-			Scope = obj.GetInt("s").Then(i => Item.ScopeFromInt(i));
+			Scope = obj.GetInt("s", (int?)null).Then(i => Item.ScopeFromInt(i));
 		}
 	}
 

@@ -2,7 +2,7 @@ namespace TaldaRio {
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using SFS2X.Entities.Data;
+    using Sfs2X.Entities.Data;
     using TaldaRio.Extensions;
 
     /// <summary> Represents an item </summary>
@@ -97,7 +97,7 @@ namespace TaldaRio {
         public string StoreGraphic { get { return rawObj.GetString("storeGraphic"); } }
 
         /// <summary> Gets scope the item is used in </summary>
-        public ItemScope? Scope { get { return rawObj.GetInt("scope").Then((i) => ScopeFromInt(i)); } }
+        public ItemScope? Scope { get { return rawObj.GetInt("scope", (int?)null).Then((i) => ScopeFromInt(i)); } }
 
         /// <summary> Gets a bool indicating if the item is equipable </summary>
         public bool IsEquipable { get { return rawObj.GetBool("equipable", false); } }

@@ -5,13 +5,11 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Remote;
-using SFS2X.Util;
-using SFS2X.Entities;
-using SFS2X.Entities.Data;
-using SFS2X.Requests;
-using SFS2X.Requests.Game;
-using SFS2X.Logging;
+using Sfs2X.Util;
+using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using Sfs2X.Logging;
 
 namespace TaldaRio {
 /// <summary> Type: Singleton - Manages a Generic Loading Screen for the game </summary>

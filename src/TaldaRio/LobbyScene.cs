@@ -68,7 +68,7 @@ namespace TaldaRio
 		void CheckForDailyGift (ISFSArray benefits)
 		{
 			if (dailyGiftButton) {
-				if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == Connection.LoginMode.Facebook) {
+				if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook) {
 					// The handler is set inside the callback, so until CheckScope answers the
 					// button keeps whatever handler it had before.
 					PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.FBController.CheckScope ("email,user_birthday,publish_actions,user_friends", (bool res) => {
@@ -196,7 +196,7 @@ namespace TaldaRio
 				// Friends are challenged through the ranking popup only for Facebook players who
 				// have friends and are not new; otherwise invites go through GetSocial when ready,
 				// or the plain invite popup.
-				if (gameClient.Player.Friends.Count > 0 && !gameClient.IsNewPlayer && PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == Connection.LoginMode.Facebook) {
+				if (gameClient.Player.Friends.Count > 0 && !gameClient.IsNewPlayer && PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook) {
 					OpenPopup<PopupRanking> ((p) => {
 						p.Init (false, gameClient.Player.Friends);
 					});

@@ -130,9 +130,9 @@ namespace TaldaRio
             TaldaRio.Button button = base.GetButton("ButtonGPlusLogin");
             button.OnTouched = (TaldaRio.Button _) => TaldaRio.PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.Retry(TaldaRio.TalsavikConnection.LoginType.GooglePlus);
             TaldaRio.Button button2 = base.GetButton("ButtonSignUp");
-            button2.OnTouched = (TaldaRio.Button _) => base.OpenPopup<TaldaRio.PopupSignUp>(null, null, null);
+            button2.OnTouched = (TaldaRio.Button _) => base.OpenPopup<PopupSignUp>(null, null, null);
             TaldaRio.Button button3 = base.GetButton("ButtonLogin");
-            button3.OnTouched = (TaldaRio.Button _) => this.OpenPopup<TaldaRio.PopupLogin>(new System.Action<TaldaRio.PopupLogin>((TaldaRio.PopupLogin y) => y.GetButton("ButtonFacebook").OnTouched = buttonFbLogin.OnTouched), null, null);
+            button3.OnTouched = (TaldaRio.Button _) => this.OpenPopup<PopupLogin>(new System.Action<PopupLogin>((PopupLogin y) => y.GetButton("ButtonFacebook").OnTouched = buttonFbLogin.OnTouched), null, null);
             if (this.AspectRatio == ScreenAspectRatio.Ratio3X4)
             {
                 this.loginButtons.transform.localScale = this.loginButtons.transform.localScale * 0.8f;

@@ -6,7 +6,6 @@ namespace TaldaRio
     using UnityEngine;
     using System.Net;
     using System.Net.Sockets;
-    using Ext;
     using TaldaRio.Debugging;
 
     public class NetActorServer : NetActor

@@ -3,7 +3,6 @@ namespace TaldaRio
     using System;
     using System.Collections;
     using System.Diagnostics;
-    using Ext;
     using TaldaRio.Extensions;
     using UnityEngine;
     using Debug = UnityEngine.Debug;

@@ -618,7 +618,7 @@ namespace TaldaRio
         #endregion
         #region Actions
 
-        public virtual bool RunAction(NodeAction action, Component comp)
+        public virtual bool RunAction<T>(NodeAction action, T comp) where T : Component
         {
             return RunAction(action, comp.GetGameObjectSafe());
         }

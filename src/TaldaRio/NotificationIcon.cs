@@ -1,4 +1,4 @@
-using Interpolator;
+using static TaldaRio.Interpolator;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Interpolator;
+using static TaldaRio.Interpolator;
 using TaldaRio.Extensions;
 using System;
 using System.Collections;

@@ -12,9 +12,9 @@ namespace TaldaRio
 			// Closes an open login popup first so the recovery dialog is not stacked over it.
 			buttonRecover.OnTouched = (Button _) => {
 				
-				if(PersistentSingleton<GameController>.Instance.CurrentScene.IsPopupOpen<PopupLogin>())
+				if(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene.IsPopupOpen<PopupLogin>())
 				{
-					PersistentSingleton<GameController>.Instance.CurrentScene.ClosePopup<PopupLogin>();
+					PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene.ClosePopup<PopupLogin>();
 				}
 				
 				Close();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using JsonFx.Json;
 
 using TaldaRio.Extensions;
 

@@ -11,7 +11,6 @@ using ISFSObject=Sfs2X.Entities.Data.ISFSObject;
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
-using JsonFx.Json;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Util;
@@ -609,7 +608,7 @@ namespace TaldaRio
 			// A missing idUser defaults to -1, and non-positive ids are not requested.
 			long idUser = obj.GetLong("idUser", -1L);
 			if(idUser > 0) {
-				PersistentSingleton<FriendListManager>.Instance.RequestFriendInfo(idUser, online);
+				PersistentSingleton<FriendListManager, ShowInHierarchy>.Instance.RequestFriendInfo(idUser, online);
 			}
 		}
 		
@@ -689,7 +688,7 @@ namespace TaldaRio
 	                    {
 		                    // 10f is passed to the toast as its third argument.
 		                    var data = new FriendToastData( idFriend, nameOfFriend, 10f);
-		                    PersistentSingleton<ToastManager>.Instance.AddNewToastData<FriendToastData>(data);
+		                    PersistentSingleton<ToastManager, ShowInHierarchy>.Instance.AddNewToastData<FriendToastData>(data);
 	                    }
                     }
                 }
@@ -733,7 +732,7 @@ namespace TaldaRio
                     if (openToast)
                     {
                         var data = new FriendToastData( idFriend, nameOfFriend, 10f);
-                        PersistentSingleton<ToastManager>.Instance.AddNewToastData<FriendToastData>(data);
+                        PersistentSingleton<ToastManager, ShowInHierarchy>.Instance.AddNewToastData<FriendToastData>(data);
                     }
                 }
             }
@@ -836,7 +835,7 @@ namespace TaldaRio
         protected virtual void OnReceivedAchievement(ServerCommand command)
         {
             SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
-            PersistentSingleton<ToastManager>.Instance.AddNewToastData( new Achievement(parameters));
+            PersistentSingleton<ToastManager, ShowInHierarchy>.Instance.AddNewToastData( new Achievement(parameters));
             string type = parameters.GetUtfString("t");
             // Only events of type "A" that carry an "fb" key are posted to Facebook. Every event
             // still gets a toast.
@@ -1133,9 +1132,9 @@ namespace TaldaRio
 		
 		public bool CheckFacebookLoginOrError(string localKey = "PopupSystem.FacebookLoginReminder", Action<bool> onAccept = null)
 		{
-			// The reminder is shown when the login type is anything other than None, and the
-			// method then returns false. It returns true only when the login type is None.
-			if(GameController.GetInstance().Connection.CurrentLoginType != TalsavikConnection.FacebookLogInType.None) {
+			// The reminder is shown when the player did not log in with Facebook, and the method
+			// then returns false. It returns true only for a Facebook login.
+			if(GameController.GetInstance().Connection.CurrentLoginType != TalsavikConnection.LoginType.Facebook) {
 				// Any earlier reminder is closed first, so at most one popup with this tag is
 				// open.
 				ClosePopup<PopupSystem>("FacebookLoginReminer");

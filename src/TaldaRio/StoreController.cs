@@ -514,7 +514,7 @@ public class StoreController : PersistentSingleton<StoreController, HideInHierar
 	                        {
 	                            p.SetText(Locales.GetInstance().Get(reason.Equals(RESULT_COMPLETED) ? ((!string.IsNullOrEmpty(customCompleteKey)) ? customCompleteKey : "PopupError.PurchaseGenericCompleted")
 	                                                                                                : ((!string.IsNullOrEmpty(customFailedKey)) ? customFailedKey : "PopupError.PurchaseGenericFailed")));
-	                            p.SetFeedback(reason.Equals(RESULT_COMPLETED) ? PopupError.FeedbackType.Success : PopupError.FeedbackType.Failure);
+	                            p.SetFeedback(reason.Equals(RESULT_COMPLETED) ? PopupError.FeedbackType.Ok : PopupError.FeedbackType.Error);
 	                        }, null,
 	                                              "PurchaseConfirm");
 	                }

@@ -309,7 +309,7 @@ namespace TaldaRio {
 					Debug.Log(":CONN: Connection job already running (" + currentJob.Value.JobType + "), deeplink postponed");
 					// While another job runs, activation is retried every 5 seconds until that job
 					// ends.
-					this.WaitForSecondsAndExec(5, delegate {
+					this.WaitForSecondAndExec(5, delegate {
 						OnDeepLinkChanged(oldLink, newLink);
 					});
 				} else if (IsConnectionReady()) {
@@ -608,7 +608,7 @@ namespace TaldaRio {
 				// lost or resumed event and ends the job as failed.
 				if (firstStep) {
 					// SFS's Auto-reconnection is active now, but we also want to fallback to a regular connection after some seconds instead of keep waiting forever
-					this.WaitForSecondsAndExec(15, delegate {
+					this.WaitForSecondAndExec(15, delegate {
 						// The id check makes the timer a no-op if this job has already ended or
 						// been replaced.
 						if (currentJob != null && currentJob.Value.JobId == job.JobId) {

@@ -30,7 +30,7 @@ namespace TaldaRio
 			spinner = this.GetChildWidget<Spinner>("Spinner");
 			// A spinner is only instantiated when none exists as a child and a type is chosen; it
 			// draws one order above this node.
-			if(spinner == null && Spinner != ProjectSettings.SpinnerType.none)
+			if(spinner == null && Spinner != ProjectSettings.SpinnerType.None)
 			{
 				var spinnerObj = (GameObject)Object.Instantiate(ProjectSettings.GetSpinner(Spinner));
 				spinnerObj.transform.parent = this.transform;

@@ -1,6 +1,5 @@
 namespace GetSocialSdk.Core
 {
-	using GetSocial;
 
 	/// <summary>
 	/// Gets the clicked user's identity and source view, and returns a bool.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TaldaRio;
-using TaldaRio.Model.Popups;
 using UnityEngine;
 using GetSocialSdk.Core;
 

@@ -1,7 +1,6 @@
 using System;
 using GetSocialSdk.Core;
 using TaldaRio;
-using TaldaRio.Model.Popups;
 using UnityEngine;
 
 namespace TaldaRio.Extensions {

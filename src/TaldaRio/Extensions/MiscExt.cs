@@ -420,6 +420,10 @@ namespace TaldaRio.Extensions
 			return (other - point).normalized;
 		}
 
+		public static Vector3 Scaled(this Vector3 v, Vector3 scale){
+			return Vector3.Scale(v, scale);
+		}
+
 		public static string RemoveDiacritics(this string s){
 			StringBuilder r = new StringBuilder();
 			for(int i=0;i<s.Length;i++){
