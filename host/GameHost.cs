@@ -74,6 +74,7 @@ namespace Host
             StandInEngine.PlaceholderComponentAdded += OnPlaceholderComponent;
 
             Servers.StandInServers.Start(DataFolder);
+            FB.DataFolder = DataFolder;
 
             clock.Restart();
             gameSeconds = 0;

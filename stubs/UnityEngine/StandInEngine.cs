@@ -56,7 +56,18 @@ namespace UnityEngine
         /// <summary>Forgets every object, behaviour, coroutine and timer and sets the clock to 0 (tests start from here).</summary>
         public static void Reset()
         {
-            // Objects still referenced from static fields of the game compare equal to null afterwards.
+            // The live behaviours get OnDestroy, as at the end of a run; objects still referenced from
+            // static fields of the game compare equal to null afterwards.
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                try
+                {
+                    SendMessageTo(mb, "OnDestroy");
+                }
+                catch (Exception)
+                {
+                }
+            }
             foreach (GameObject go in objects)
             {
                 foreach (Component c in go.components)
