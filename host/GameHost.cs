@@ -18,16 +18,21 @@ namespace Host
         /// <summary>Name of the first scene (it holds LoginSceneLoader).</summary>
         public const string FirstScene = "Start";
 
-        // Scene table, as the unwritten scene files would hold them: scene name -> root classes.
+        // Scene table, as the unwritten scene files would hold them: scene name -> root classes, woken in this
+        // order (GameController.Awake reads the GameClient's game version for the locales).
         static readonly Dictionary<string, string[]> sceneTable = new Dictionary<string, string[]>
         {
             { FirstScene, new[] { "LoginSceneLoader" } },
-            { "LoginScene", new[] { "GameController", "NumbiesGameClient", "LoginScene" } },
+            { "LoginScene", new[] { "NumbiesGameClient", "GameController", "LoginScene" } },
             { "PreLobbyScene", new[] { "NumbiesPreLobbyScene" } },
-            { "LobbyScene", new[] { "NumbiesLobbyScene" } },
+            { "LobbyScene", new[] { "NumbiesLobbyScene", "WidgetLobbyGameList" } },
             { "GameScene", new[] { "NumbiesGameScene" } },
-            { "TutorialScene", new[] { "NumbiesTutorialScene" } },
+            // The tutorial's widgets and popups find their scene by its root's name, GameScene.
+            { "TutorialScene", new[] { "GameScene:NumbiesTutorialScene" } },
         };
+
+        /// <summary>This run's scene table (a test may map a scene name to other root classes).</summary>
+        public readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>(sceneTable);
 
         // Classes a scene holds that live on across scenes (their roots are kept on load).
         static readonly HashSet<string> persistent = new HashSet<string> { "GameController", "NumbiesGameClient" };
@@ -74,6 +79,7 @@ namespace Host
             StandInEngine.PlaceholderComponentAdded += OnPlaceholderComponent;
 
             Servers.StandInServers.Start(DataFolder);
+            FB.Reset();
             FB.DataFolder = DataFolder;
 
             clock.Restart();
@@ -102,12 +108,14 @@ namespace Host
         {
             ScenesAsked.Add(name);
             string[] classes;
-            if (!sceneTable.TryGetValue(name, out classes))
+            if (!Scenes.TryGetValue(name, out classes))
             {
                 return false;
             }
-            foreach (string className in classes)
+            foreach (string entry in classes)
             {
+                // "ROOT:CLASS" names the root object as the scene file does (by default it is named after the class).
+                string className = entry.Substring(entry.IndexOf(':') + 1);
                 Type type = FindType(className);
                 if (type == null)
                 {
@@ -119,7 +127,7 @@ namespace Host
                     // The persistent object of an earlier load lives on; the scene's copy would remove itself.
                     continue;
                 }
-                GameObject root = StandInEngine.MakeSceneRoot(className, type);
+                GameObject root = StandInEngine.MakeSceneRoot(entry.Split(':')[0], type);
                 if (persistent.Contains(className))
                 {
                     UnityEngine.Object.DontDestroyOnLoad(root);
@@ -290,8 +298,10 @@ namespace Host
         {
             foreach (GameObject go in Enumerable.Reverse(FindActive(nameOrPath)))
             {
-                Component widget = go.GetComponents<Component>().FirstOrDefault(c => c is MonoBehaviour && ((Behaviour)c).enabled
-                    && TouchMethod(c, "OnTouchBegan") != null && TouchMethod(c, "OnTouchEnded") != null);
+                List<Component> touchable = go.GetComponents<Component>().Where(c => c is MonoBehaviour && ((Behaviour)c).enabled
+                    && TouchMethod(c, "OnTouchBegan") != null && TouchMethod(c, "OnTouchEnded") != null).ToList();
+                // A button on the object takes the touch before a plain widget (a placeholder may hold both).
+                Component widget = touchable.FirstOrDefault(c => IsButton(c.GetType())) ?? touchable.FirstOrDefault();
                 if (widget == null)
                 {
                     continue;
@@ -299,7 +309,8 @@ namespace Host
                 Vector2 point = go.transform.position;
                 output.WriteLine("[Host] touch " + StandInEngine.PathOf(go) + " (" + widget.GetType().Name + ")");
                 Invoke(TouchMethod(widget, "OnTouchBegan"), widget, point);
-                RunFrames(1);
+                // A tap is held about a tenth of a second (a scroll bar's button selects after 0.05 s).
+                Wait(0.1);
                 if (widget != null)
                 {
                     Invoke(TouchMethod(widget, "OnTouchEnded"), widget, point);
@@ -308,6 +319,18 @@ namespace Host
                 return;
             }
             output.WriteLine("[Host] no active button or widget named " + nameOrPath);
+        }
+
+        static bool IsButton(Type t)
+        {
+            for (; t != null; t = t.BaseType)
+            {
+                if (t.Name == "Button")
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         void Invoke(MethodInfo method, object target, params object[] args)

@@ -58,10 +58,12 @@ public class Benefit : SFSObjectWrapper<Benefit>
         // A missing type field gives Unkown (-1); out-of-range numbers cast to unnamed enum
         // values.
         BenefitType = (BenefitTypeEnum) rawObj.GetInt("t", -1);
-        // Matching is case-insensitive; an unmatched string leaves Description at its previous
-        // value, which is the default LobbyBadge (0) on first parse, not Unkown.
+        // Matching is case-insensitive; an unmatched string gives Unkown.
         switch (DescriptionRaw.ToLowerInvariant())
         {
+            default:
+                Description = BenefitDesc.Unkown;
+                break;
             case "lobby.badge":
                 Description = BenefitDesc.LobbyBadge;
                 break;

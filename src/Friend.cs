@@ -133,7 +133,7 @@ public class Friend
     public short Server { get; private set; }
 
     /// <summary>
-    /// Array "p" holds week points at 0 and level at 1. TotalPoints is also read from index 0. A
+    /// Array "p" holds week points at 0, level at 1 and total points at 2. A
     /// missing "server" value gives -1.
     /// </summary>
     public void UpdateFriend(ISFSObject parameters)
@@ -145,7 +145,7 @@ public class Friend
         Online = parameters.GetBool("online");
         Level = Convert.ToInt32(parameters.GetLongArray("p").GetValue(1));
         WeekPoints = Convert.ToInt64(parameters.GetLongArray("p").GetValue(0));
-        TotalPoints = (long) parameters.GetLongArray("p").GetValue(0);
+        TotalPoints = (long) parameters.GetLongArray("p").GetValue(2);
         Coins = parameters.GetLong("coinsl");
         Achievements = parameters.GetInt("achievement");
         Room = parameters.GetSFSObject("r");
@@ -208,7 +208,7 @@ public class Friend
         {
             var isPlaying = Room.GetBool("g");
             var otherIsPlaying = otherObject.Room.GetBool("g");
-            if (isPlaying && otherIsPlaying)
+            if (!isPlaying && otherIsPlaying)
                 return -1;
             if (isPlaying && !otherIsPlaying)
                 return 1;

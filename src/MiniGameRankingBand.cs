@@ -57,8 +57,7 @@ public class MiniGameRankingBand : MonoBehaviour
         if (r != rank || init)
         {
             spriteArrow.SetSprite(!rankingUp ? "arrow-down" : "arrow-up");
-            // Uses the stored rank, not r, and rank is never updated after Init, so this shows the
-            // rank from Init: e.g. 0 gives "rank-01".
+            rank = r;
             spriteRank.SetSprite("rank-" + (rank + 1).ToString("00"));
         }
 

@@ -46,7 +46,7 @@ public class NumbiesBaseLobbyScene : BaseLobbyScene
         SFSObject data = (SFSObject) command.SmartFoxEvent.Params["params"];
 
         // Error key is id * 10 plus handError, so id 3 with handError 2 gives
-        // "NumbiesGameScene.Error32". Keys stay distinct only while handError is 0 to 9.
+        // "Numbies.Error32.1". Keys stay distinct only while handError is 0 to 9.
         int idError = data.GetInt("id") * 10;
 
         if(data.ContainsKey("extra")) {
@@ -64,7 +64,7 @@ public class NumbiesBaseLobbyScene : BaseLobbyScene
     {
         OpenPopup<PopupError>(p =>
         {
-            p.SetText(PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("NumbiesGameScene.Error" + idError));
+            p.SetText(PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("Numbies.Error" + idError + ".1"));
             p.SetFeedback(PopupError.FeedbackType.Error);
         }, null, null);
     }

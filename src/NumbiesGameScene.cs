@@ -54,10 +54,9 @@ public class NumbiesGameScene : BaseGameScene {
 	
 		if (AspectRatio == TaldaRio.ScreenAspectRatio.Ratio3X4) {
 			Vector3 boardScale = gameBoard.transform.localScale;
-			// Shrinks the board by 10% on 3:4 screens, e.g. scale 1.0 becomes 0.9. The Y value is
-			// computed from the X scale.
+			// Shrinks the board by 10% on 3:4 screens, e.g. scale 1.0 becomes 0.9.
 			float boardScaleX = boardScale.x - (boardScale.x * 0.1f);
-			float boardScaleY = boardScale.x - (boardScale.y * 0.1f);
+			float boardScaleY = boardScale.y - (boardScale.y * 0.1f);
 			gameBoard.transform.localScale = new Vector3(boardScaleX, boardScaleY, 1.0f);
 		}
   }
@@ -68,6 +67,8 @@ public class NumbiesGameScene : BaseGameScene {
     // Both this variable and the world mode in it must exist before the board can be set up.
     numbiesPersistent = new NumbiesPersistent(
       (SFSObject) numbiesGameClient.GetRoomVariableByName("numbiesPersistent").GetSFSObjectValue());
+    // The exit and empty-game popups read it before FirstStep runs.
+    roomData = numbiesGameClient.GetVariableNumbiesStatus().GameData;
 
     ChangeBackground();
     gameBoard.Init(numbiesPersistent);
@@ -227,7 +228,7 @@ public class NumbiesGameScene : BaseGameScene {
     OpenPopup<PopupNumbiesChangeTurn>("Numbies/Prefabs/Popups", (p) => {
       p.InitPopup(playerId1, playerId2, nextMove, 1.0f);
     });
-    yield return new WaitForSeconds(1.0f);
+    yield return new WaitForSeconds(delay);
   }
 
   private void HandleNumbiesStep(RoomVariable var) {

@@ -466,6 +466,22 @@ public class NumbiesTutorialScene : TaldaRio.Scene
 		StartCoroutine(highestTile.numbie.PressNumbie((Vector2)playerPos, delay));
 	}
 
+	protected override void RegisterServerCommands()
+	{
+		base.RegisterServerCommands();
+		SubscribeToServerEvent("room.play", OnReceivedRoomPlay);
+	}
+
+	/// <summary>
+	/// The server picks the match for the room.play sent from here, and the client joins it by its
+	/// id, as the lobby scenes do.
+	/// </summary>
+	private void OnReceivedRoomPlay(ServerCommand command)
+	{
+		Sfs2X.Entities.Data.SFSObject data = (Sfs2X.Entities.Data.SFSObject) command.SmartFoxEvent.Params["params"];
+		numbiesGameClient.RequestRoomJoin(new GameData(data.GetSFSObject("gameData")).Id);
+	}
+
 	/// <summary>
 	/// Handles room join by travelling to the main game scene.
 	/// </summary>

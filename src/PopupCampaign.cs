@@ -43,7 +43,7 @@ public class PopupCampaign : Popup {
     if(buttonBuy)
       GetChildButton("ButtonBuy").OnTouched = delegate(Button x) {
         gameClient.RequestCurrencyPacks(0);
-        this.Close();
+        this.Close(true);
       };
 
     // The popup stays hidden and not closable until ShowCampaign's coroutine calls OpenCampaign.

@@ -49,9 +49,8 @@ public class PopupDailyGift : Popup
 		}
 
 		benefits = SFSObjectWrapper<Benefit>.CreateFromArray(_benefits);
-		// The benefits array must hold at least as many entries as there are widgets, or indexing
-		// benefits[i] fails.
-		for (int i = 0; i < itemsToShow.Count; ++i) {
+		// Widgets beyond the benefits received stay as they are.
+		for (int i = 0; i < itemsToShow.Count && i < benefits.Count; ++i) {
 			itemsToShow[i].Init(benefits[i], type);
 		}
 	}

@@ -102,6 +102,11 @@ public class PopupFreeCoins : Popup
     private void CheckIfRewardIsAvailable(ServerCommand command)
     {
         SFSObject paramsObj = command.SmartFoxEvent.Params["params"] as SFSObject;
+        // Replies for other actions (the lobby's daily gift) are not this popup's.
+        if (!"social.share".Equals(paramsObj.GetUtfString("d")))
+        {
+            return;
+        }
         if (paramsObj.ContainsKey("benefits"))
         {
             List<Benefit> benefits = SFSObjectWrapper<Benefit>.CreateFromArray(paramsObj.GetSFSArray("benefits"));

@@ -377,7 +377,10 @@ public class PopupInviteFriends : Popup
   private void OnInviteSuccess(String requestId, List<String> to)
   {
     Debug.Log(String.Format("????? OnInviteSuccess id {0}, send to {1}", requestId, to.Count));
-    gameClient.OnFriendsInvited.Invoke(to.Count);
+    if (gameClient.OnFriendsInvited != null)
+    {
+      gameClient.OnFriendsInvited.Invoke(to.Count);
+    }
     if (onInviteSuccess != null)
     {
       onInviteSuccess(requestId, to);

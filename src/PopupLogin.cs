@@ -76,45 +76,11 @@ public class PopupLogin : Popup
   }
 
   /// <summary>
-  /// A password passes only if it has at least 5 characters, at least one letter and one digit, and
-  /// is not on the list below. The match is exact and case-sensitive.
+  /// At login any password given is sent; the strength rules apply at sign-up only.
   /// </summary>
   bool ValidatePassword()
   {
-    var invalidPasswordList = new List<string>(){
-      "1qaz2wsx",
-      "123qwe",
-      "abcd1234",
-      "trustno1",
-      "1q2w3e",
-      "snoopy1",
-      "adobe123",
-      "abc123",
-      "adobe1",
-      "password1",
-      "1q2w3e4r"
-    };
-
-    if (password.Length < 5)
-    {
-      return false;
-    }
-    if (!password.Any(char.IsLetter))
-    {
-      return false;
-    }
-
-    if (!password.Any(char.IsDigit))
-    {
-      return false;
-    }
-
-
-    if (invalidPasswordList.Contains(password))
-    {
-      return false;
-    }
-    return true;
+    return !string.IsNullOrEmpty(password);
   }
 
   bool ValidateMail()

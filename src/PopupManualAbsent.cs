@@ -11,6 +11,7 @@ public class PopupManualAbsent : Popup
 {
 	private Transform robot;
 	private Transform button;
+	private bool dismissed;
 
 	public override void PreInit()
 	{
@@ -42,13 +43,14 @@ public class PopupManualAbsent : Popup
     }
 	
 	/// <summary>
-	/// Dying still runs Dismiss, so the server and the scene flag are cleared even when the popup
-	/// is removed without a button press.
+	/// Dying runs Dismiss when no button press did, so the server and the scene flag are cleared
+	/// even when the popup is removed without a button press.
 	/// </summary>
 	protected override void OnDie()
 	{
 		base.OnDie();
-		Dismiss();
+		if (!dismissed)
+			Dismiss();
 	}
 	
 	/// <summary>
@@ -67,6 +69,7 @@ public class PopupManualAbsent : Popup
 	
 	public void Dismiss()
 	{
+		dismissed = true;
 		PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Client.RequestManualAbsent(false);
 		
 		var gameScene = CurrentScene as GameScene;

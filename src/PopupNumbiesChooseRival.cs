@@ -83,6 +83,7 @@ public class PopupNumbiesChooseRival : TaldaRio.Popup
 	public void Init(List<Friend> listPlayers)
 	{
 		friendListWidget = new List<NumbiesRivalBoxWidget>();
+		rivalListWidget = new List<NumbiesRivalBoxWidget>();
 		allList = new List<NumbiesRivalBoxWidget>();
 		if(TaldaRio.PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook && listPlayers.Count > 0)
 		{

@@ -151,7 +151,7 @@ public class PopupNumbiesCreateGame : TaldaRio.Popup
 
 		// Modes is indexed by worldType - 1, so worlds count from 1. The mode durations arrive in
 		// milliseconds and are divided by 1000 here.
-		if (numbiesGameClient.Modes != null && numbiesGameClient.Modes.Size() > worldType)
+		if (numbiesGameClient.Modes != null && numbiesGameClient.Modes.Size() >= worldType)
 		{
 			ISFSObject mode = numbiesGameClient.Modes.GetSFSObject(worldType-1);
 			long msSlowGame = mode.GetLong("msSlowGame") / 1000;

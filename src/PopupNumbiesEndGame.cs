@@ -43,7 +43,7 @@ public class PopupNumbiesEndGame : PopupEndGame
 		GetChildLabel("LabelContinue").text =
 			PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("PopupEndGame." + (imWinner ? "Win" : "Lose") + ".ContinueLabel");
 		GetChildLabel("LabelShare").text =
-			PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("PopupEndGame.Lose.ShareLabel");
+			PersistentSingleton<Locales, HideInHierarchy>.GetInstance().Get("PopupEndGame." + (imWinner ? "Win" : "Lose") + ".ShareLabel");
 
 		GetChildLabel("LabelPoints1").text = points1.ToString();
 		GetChildLabel("LabelPoints2").text = points2.ToString();
@@ -69,7 +69,7 @@ public class PopupNumbiesEndGame : PopupEndGame
 		}
 
 		GetChildLabel("LabelBag").text = price.ToString();
-        GetChildLabel("LabelPoints").text = "+" + GetPoints(imWinner, exp, price, 2);
+        GetChildLabel("LabelPoints").text = "+" + GetPoints(imWinner, exp, -price, 2);
 
 		InitCommon(imWinner, price, price, false);
 	}
@@ -88,7 +88,8 @@ public class PopupNumbiesEndGame : PopupEndGame
 		texture.SetPixel(0, 0, dimColor);
 		texture.Apply();
 
-		GameObject dim = new GameObject("DimFade");
+		GameObject dim = Dim = new GameObject("DimFade");
+		dim.transform.parent = transform;
 		SpriteRenderer spriteRenderer = dim.AddComponent<SpriteRenderer>();
 
 		Rect rect = new Rect(0, 0, texture.width, texture.height);

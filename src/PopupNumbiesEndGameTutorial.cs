@@ -146,7 +146,8 @@ public class PopupNumbiesEndGameTutorial : Popup
 		blackTexture.SetPixel(0, 0, color);
 		blackTexture.Apply();
 		
-		GameObject background = new GameObject("DimFade");
+		GameObject background = Dim = new GameObject("DimFade");
+		background.transform.parent = transform;
 		SpriteRenderer spriteRenderer = background.AddComponent<SpriteRenderer>();
 		Rect rect = new Rect(0, 0, blackTexture.width, blackTexture.height);
 		Sprite blackSprite = Sprite.Create(blackTexture, rect, new Vector2(0.5f, 0.5f), 1);

@@ -17,6 +17,7 @@ public class PopupPowerUps : Popup
 
     public List<GameObject> powerUps;
     private int pos = 0;
+    private int replies = 0;
 
     protected override void RegisterServerCommands()
     {
@@ -27,6 +28,7 @@ public class PopupPowerUps : Popup
     private void OnReceivedItemsByEquipmentType(Sfs2X.Entities.Data.ISFSObject obj)
     {
 
+        replies++;
         var equipment = obj.GetString("zone", string.Empty);
         var items = obj.GetArray("items");
 
@@ -99,10 +101,9 @@ public class PopupPowerUps : Popup
                 InstantiatePowerUpWidget(id, title, description, coinsPrice, creditsPrice, discountCoins, discountCredits);
             }
         }
-        else
+        else if (replies == 2 && pos == 0)
         {
-            // An empty reply for either request closes the whole popup, even if the other request
-            // brings items.
+            // The popup closes when both requests have answered and neither brought an item.
             Close();
         }
 

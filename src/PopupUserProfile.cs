@@ -341,8 +341,7 @@ public class PopupUserProfile : TaldaRio.Popup
 
     void InitCommonInfo(long _id, SFSObject parameters)
     {
-        // The avatar loader takes an int, so the long id is narrowed here.
-        int id = (int)_id;
+        long id = _id;
 
         userName.text = parameters.GetUtfString("n");
 

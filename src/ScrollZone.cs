@@ -67,9 +67,6 @@ public class ScrollZone : Widget
 	protected override void OnStart()
 	{
 		base.OnStart();
-		// Overwrites any inspector value, so every movement with a nonzero displacement counts as
-		// moving.
-		ScrollMovementMinimum = 0.0f;
 	}
 
 	void Update()

@@ -50,7 +50,7 @@ public class StoreBandWidget : WidgetContainer
 			if (num >= 1000)
 			{
 				int num3 = Convert.ToInt32(Mathf.Pow(10f, (float)(Mathf.RoundToInt(Mathf.Log10((float)num)) - 1)));
-				num = Mathf.RoundToInt((float)(num / num3)) * num3;
+				num = Mathf.RoundToInt((float)num / num3) * num3;
 			}
 			int num4 = @int - num;
 			childLabel.text = "+ " + num4.ToStringLocale();

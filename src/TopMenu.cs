@@ -126,9 +126,6 @@ public class TopMenu: Node
 			}
 		}
 
-		// The ranking is re-initialised before every update, so it reflects the current box list
-		// and mode flags.
-		InitMiniGameRanking();
 		MiniGameRanking.UpdateData(finalPoints);
 	}
 

@@ -239,8 +239,7 @@ public class WidgetFriendList : WidgetContainer
     //----------------------------------------------------------------------------------------------
     public void UpdateFriends(List<FriendExtract> friendList)
     {
-        // Bars are reused by index and only grown. Bars past friendList.Count keep their old
-        // content and stay in place.
+        // Bars are reused by index.
         for (int i = 0; i < friendList.Count; ++i)
         {
             FriendExtract friend = friendList[i];
@@ -263,8 +262,14 @@ public class WidgetFriendList : WidgetContainer
                 friendBar.GetComponent<WidgetFriendBar>().Init(friend);
             }
         }
-        // friendBars[0] throws if the first call gets an empty list.
-        barHeight = friendBars[0].GetBounds().size.y;
+        // Bars past friendList.Count are removed, so a shorter list leaves no stale bars.
+        while (friendBars.Count > friendList.Count)
+        {
+            Destroy(friendBars.Last());
+            friendBars.RemoveAt(friendBars.Count - 1);
+        }
+        if (friendBars.Count > 0)
+            barHeight = friendBars[0].GetBounds().size.y;
         UpdateScrollLimits();
     }
     //----------------------------------------------------------------------------------------------

@@ -213,7 +213,7 @@ public class WidgetGameBoard : WidgetContainer
 				// GetLength(move-1) gives the width for horizontal moves and the height for
 				// vertical ones.
 				int prevSize = boardTiles.GetLength(lastActiveMove - 1);
-				int prevPos = nextMove == 1 ? fromY : fromX;
+				int prevPos = lastActiveMove == 1 ? fromX : fromY;
 				
 				// Greys the previous line from both ends toward the origin, one pair per step,
 				// giving an inward sweep.
@@ -275,10 +275,12 @@ public class WidgetGameBoard : WidgetContainer
 	}
 
 	/// <summary>
-	/// Greys every tile at once, with no sweep, and leaves the last-active state unchanged.
+	/// Greys every tile at once, with no sweep, and clears the last-active state so the next
+	/// UpdateEnabledNumbies draws its line again.
 	/// </summary>
 	public void BlockAllNumbies()
 	{
+		lastActiveX = lastActiveY = lastActiveMove = 0;
 		if (boardTiles != null && boardTiles.Length > 0)
 		{
 			foreach (GameObject tile in boardTiles)

@@ -77,7 +77,7 @@ public class WidgetGamePoints : WidgetContainer {
     }
 	
 	public void ResetPoints() {
-		UpdatePoints(0, 0);
+		StartCoroutine(UpdatePoints(0, 0));
 	}
 
     /// <summary>

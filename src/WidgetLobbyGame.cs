@@ -152,7 +152,7 @@ public class WidgetLobbyGame : WidgetContainer
 		};
 
 		//Mostrar si es classic o fast
-		GetChildSprite ("GameType").SetSprite ("Game-" + ((gameClient.GetRoomFast()) ? "fast" : "classic"));
+		GetChildSprite ("GameType").SetSprite ("Game-" + ((gameData.Config.MsPerTurn < 600000) ? "fast" : "classic"));
 		
 		Avatar avatarRival = GetChildAvatar ("Avatar");
 		// An id of 0 means no rival has joined yet, and a negative id shows the robot avatar. Only

@@ -249,7 +249,7 @@ public class WidgetLobbyGameList : WidgetContainer
 	{
 		if (listGameWidgets.Count > 0) {
 			// Sections after the first get an extra gap of a fifth of the row spacing.
-			position.y -= difY * 0.2f;
+			position.y += difY * 0.2f;
 		}
 		
 		//Ponemos el titulo correspondiente con el nº de partidas

@@ -39,9 +39,8 @@ public class WidgetPlayerBox : WidgetContainer {
 	}
 
 	protected int GetRemainingTurnTime() {
-		// The Seconds component only is used, so 75000 ms shows 15 rather than 75. Returns -1 with
-		// no scene.
-		return gameScene != null ? TimeSpan.FromMilliseconds(gameScene.turnTimeProgressLeft).Seconds : -1;
+		// Whole seconds left, so 75000 ms shows 75. Returns -1 with no scene.
+		return gameScene != null ? (int)TimeSpan.FromMilliseconds(gameScene.turnTimeProgressLeft).TotalSeconds : -1;
 	}
 
 	public virtual void UpdateUserVariables(UserVariables userVariables, bool pairs, int order = -1) {

@@ -8,6 +8,7 @@ using TaldaRio.Extensions;
 public class WidgetTimerPlayerBox : WidgetPlayerBox {
 	protected TaldaRio.Label labelTimer;
 	protected Color originalLabelTimerColor;
+	private int shownSeconds = -1;
 
 	public override void Init(TaldaRio.GameScene currentGameScene) {
 		base.Init(currentGameScene);
@@ -33,6 +34,10 @@ public class WidgetTimerPlayerBox : WidgetPlayerBox {
 		var secondsLeft = GetRemainingTurnTime();
 		// Negative seconds, including the -1 for no scene, are clamped to 0 for display.
 		secondsLeft = secondsLeft < 0 ? 0 : secondsLeft;
+		if (secondsLeft == shownSeconds) {
+			return;
+		}
+		shownSeconds = secondsLeft;
 
 		// Shrinks the label, swaps the text while it is invisible, and then pops it back to 1.1
 		// scale. The number is captured before the animation starts.

@@ -17,7 +17,7 @@ namespace PriroVio
                 string item = message.Data.GetString("item", string.Empty);
                 if (!string.IsNullOrEmpty(item))
                 {
-                    int paymentSystem = message.Data.GetInt("system", -1);
+                    int paymentSystem = message.Data.GetInt("system", (int)StoreController.PaymentSystem.Unibill);
                     try
                     {
                         StoreController.BeginPurchase(item, (StoreController.PaymentSystem)paymentSystem);

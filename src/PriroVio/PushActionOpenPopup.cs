@@ -23,15 +23,21 @@ namespace PriroVio
             try
             {
                 Popup type = (Popup)popup;
+                Scene scene = GameController.Instance.CurrentScene;
 
                 switch (type)
                 {
                     case Popup.PopupError:
+                        scene.ShowErrorMessage(message.GetMessage(), PopupError.FeedbackType.Neutral, false);
                         break;
                     case Popup.PopupGeneric:
+                        scene.ShowDialog(message.GetTitle(), message.GetMessage(), res => { }, false, false);
                         break;
                     case Popup.PopupSystem:
+                        scene.ShowMessage(message.GetMessage(), message.GetTitle());
                         break;
+                    default:
+                        throw new System.ArgumentOutOfRangeException("popup");
                 }
 
                 return PushMessage.PushActionResult.Success;

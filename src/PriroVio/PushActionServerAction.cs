@@ -29,13 +29,14 @@ namespace PriroVio
                 form.Add("uuid", message.UUID);
 
                 HTTPClient.Instance.SendForm(url, form);
+                return PushMessage.PushActionResult.Success;
             }
             else
             {
                 Debug.LogWarning(string.Format("Failed to execute PushActionServerAction. No url defined."));
             }
 
-	        return PushMessage.PushActionResult.Success;
+	        return PushMessage.PushActionResult.Error;
         }
     }
 }

@@ -233,7 +233,8 @@ namespace PriroVio
 				{
 					if (IsViewOnProcess)
 					{
-						ViewMessage();
+						// The action runs once the player accepts the view popup (OnViewPopupResult).
+						return ViewMessage() ? PushActionResult.Success : PushActionResult.Error;
 					}
 					else
 					{

@@ -27,14 +27,11 @@ namespace TaldaRio
         }
       }
 
-      /// <summary>
-      /// This returns Platform, the same value as Device.
-      /// </summary>
       public static string Environment
       {
         get
         {
-          return TaldaRio.GameController.Instance.Platform;
+          return TaldaRio.GameController.Instance.Env.ToString();
         }
       }
 

@@ -129,7 +129,7 @@ namespace TaldaRio
         {
             // This is an unauthenticated Graph request for the app object. Only its "namespace"
             // field is used.
-            var req = "http://graph.facebook.com/" + AppId;
+            var req = BaseSettings<ProjectSettings>.GetInstance().FacebookSettings.GraphUrl + AppId;
             var httpClient = PersistentSingleton<HTTPClient, HideInHierarchy>.GetInstance();
             // Parse failures are logged and leave Namespace unchanged. The final argument, 30, is
             // passed through to HTTPClient.Get.

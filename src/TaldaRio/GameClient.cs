@@ -1039,7 +1039,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 		sfs.AddEventListener(SFSEvent.ROOM_VARIABLES_UPDATE, OnRoomVariablesUpdate);
 		// The log level is chosen when each SmartFox instance is created, so toggling EnableSFSLog
 		// later only affects instances created after that.
-		sfs.AddLogListener((IsSFSLogEnabled() ? LogLevel.WARN : LogLevel.DEBUG), OnLogMessage);
+		sfs.AddLogListener((IsSFSLogEnabled() ? LogLevel.DEBUG : LogLevel.WARN), OnLogMessage);
 	}
 
 	void RemoveEventListeners(SmartFox sfs)
@@ -1208,7 +1208,6 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 				{
 					showTutorial = FeaturesTutorial();
 					InitialCoins = parms.GetInt("new");
-					showTutorial = true;
 				}
 
 				if (parms.ContainsKey("freePairsGame"))
@@ -1304,11 +1303,10 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 	{
 		LogSFSEvent(evt);
 
-		string cmd = (string)evt.Params["cmd"];
 		string message = (string)evt.Params["errorMessage"];
 		Debug.Log(":SFS: Socket error: " + message);
 
-		ServerCommand nextCommand = new ServerCommand(cmd, evt);
+		ServerCommand nextCommand = new ServerCommand(SFSEvent.SOCKET_ERROR, evt);
 		serverCommands.Add(nextCommand);
 	}
 
@@ -1689,7 +1687,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 	public void RequestResendValidationMail()
 	{
 		SFSObject param1 = SFSObject.NewInstance();
-		SendExtensionRequest(CreateExtensionRequest("lobby.resendValidationMail0", param1));
+		SendExtensionRequest(CreateExtensionRequest("lobby.resendValidationMail", param1));
 	}
 
 	public void SendChatMessage(string message, long toID = 0)
@@ -2105,6 +2103,7 @@ public class GameClient : PersistentSingleton<GameClient, ShowInHierarchyNoSpawn
 			// The stored flag records that the menu was open.
 			PlayerPrefs.SetInt(ADMIN_MENU_PREF, 1);
 			enableAdminMenu = true;
+			StartAdminServer();
 		}
 	}
 

@@ -167,8 +167,8 @@ namespace TaldaRio
 
             Logger logger = Logger.GetInstance();
 
-            // Toast manager
-            Instantiate(Resources.Load("Prefabs/Widgets/ToastManager"));
+            // Toast manager: the prefab holds the ToastManager singleton.
+            ((GameObject)Instantiate(Resources.Load("Prefabs/Widgets/ToastManager"))).GetOrAddComponent<ToastManager>();
 
             PriroVio.PSPluginController pspluginController = PriroVio.PSPluginController.GetInstance();
 

@@ -31,6 +31,8 @@ namespace TaldaRio
         public void Init(bool lockCreateButton)
         {
             Buttons = new List<tk2dSprite>();
+            // The create-game button, which the code names, is one of the row's buttons.
+            transform.Find(CREATE_BUTTON);
             foreach (Transform child in transform)
             {
                 if (!child.gameObject.activeSelf)

@@ -13,7 +13,7 @@ namespace TaldaRio
 	public class LobbyScene : BaseLobbyScene
 	{
 		public bool GameHasRounds;
-		public PopupCreateGame.GameMode[] GameModes;
+		public PopupCreateGame.GameMode[] GameModes = new PopupCreateGame.GameMode[0];
 		public bool GameNeedsMinimumLevelToCreateGame = true;
 		float scrollMargin;
 		LobbyButtonsManager lobbyButtons;
@@ -108,6 +108,10 @@ namespace TaldaRio
 
 		void OnReceivedHaveRewardAction (ISFSObject obj)
 		{
+			// Replies for other actions (the free coins' share) are not the daily gift's.
+			if (!"social.dailyGift".Equals (obj.GetUtfString ("d"))) {
+				return;
+			}
 			ISFSArray benefits = obj.GetSFSArray ("benefits");
 			bool giveUnique = obj.GetBool ("giveUniqueBenefit", false);
 			if (giveUnique && benefits != null) {

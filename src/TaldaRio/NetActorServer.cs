@@ -51,9 +51,8 @@ namespace TaldaRio
                     socket.OnListenError = OnSocketListenError;
                     socket.OnClientConnected = OnSocketClientConnected;
                     socket.OnDisconnect = OnSocketDisconnect;
-                    socket.Listen<T>(port, listenIp, backlog);
-                    IsListening = true;
-                    return true;
+                    IsListening = socket.Listen<T>(port, listenIp, backlog);
+                    return IsListening;
                 }
                 catch (Exception e)
                 {

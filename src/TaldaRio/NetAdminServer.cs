@@ -75,7 +75,7 @@ namespace TaldaRio
                     Hashtable hash = new Hashtable();
                     hash.Add("type", MessageType.ToString());
                     hash.Add("data", Data);
-                    hash.Add("id", Id);
+                    hash.Add("Id", Id);
                     result = hash.ToJSONByteArray();
                 }
                 catch (Exception e)
@@ -118,7 +118,8 @@ namespace TaldaRio
             PersistentSingleton<Logger, HideInHierarchy>.Instance.OnLog += this.HandleLog;
 
             this.OnClientReceiveData += this.HandleMessage;
-            this.Listen<NetSocketAdmin, NetAdminMessage>(ADMIN_SERVER_PORT);
+            ProjectSettings.RuntimeSettingsEntry settings = ProjectSettings.GetInstance().RuntimeSettings;
+            this.Listen<NetSocketAdmin, NetAdminMessage>(settings.AdminServerPort, settings.AdminServerIp.ToIp());
         }
 
         public override void Close()

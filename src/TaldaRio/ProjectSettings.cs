@@ -401,6 +401,7 @@ namespace TaldaRio
 			public string ProdAppId;
 			public string DemoAppId;
 			public string DevAppId;
+			public string GraphUrl = "http://graph.facebook.com/";
 			/// <summary>
 			/// Comma-separated scope list read as a single string.
 			/// </summary>
@@ -418,6 +419,8 @@ namespace TaldaRio
 		{
 			public GameController.EnvironmentType Environment;
 			public GameController.EnvironmentType EditorEnvironment;
+			public string AdminServerIp;
+			public int AdminServerPort = NetAdminServer.ADMIN_SERVER_PORT;
 		}
 
 		#region Affiliate fun

@@ -167,7 +167,7 @@ namespace TaldaRio
 			// The Shouter music is tried first. The AudioManager fallback plays only when there is
 			// no Shouter or when ShoutMusic returns false.
 			if (gameClient.Shouter == null ||
-                !gameClient.Shouter.ShoutMusic(IsGame ? CommonShouterKeys.InGameBgMusic : CommonShouterKeys.LobbyBgMusic)) {
+                !gameClient.Shouter.ShoutMusic(IsGame ? CommonShouterKeys.BackgroundMusicGame : CommonShouterKeys.BackgroundMusic)) {
 				AudioManager.Instance.PlayBackgroundMusic(backroundMusicPath, defaultBackVolume);
 			}
 		}
@@ -885,9 +885,9 @@ namespace TaldaRio
                     
                     var campaign = campaignList[i];
                     var action = campaign.GetObject("a", null);
-                    // A missing "ts" defaults to 255, which no zone passed by callers is expected
-                    // to match. A campaign with no action attached would make action null here.
-                    byte ctx = action.GetByte("ts", 255);
+                    // A missing "ts", or a campaign with no action attached, gives 255, which no
+                    // zone passed by callers is expected to match.
+                    byte ctx = action != null ? action.GetByte("ts", 255) : (byte)255;
                     if (ctx == campaignZone)
                     {
                         zoneCampaignList.Add(campaign);

@@ -960,7 +960,7 @@ public class StoreController : PersistentSingleton<StoreController, HideInHierar
 	                	}
 	                	else
 	                	{
-	                    	SetVerificationError(result.Get<string>("error", text), receipt, onVerifed);                    
+	                    	SetVerificationError(result != null ? result.Get<string>("error", text) : text, receipt, onVerifed);                    
 	                	}
 	            	},
 	                             	//error
@@ -1032,7 +1032,7 @@ public class StoreController : PersistentSingleton<StoreController, HideInHierar
 		                                     }
 		                                     else
 		                                     {
-		                                     	SetVerificationError(result.Get<string>("error", text), receipt, onVerifed);
+		                                     	SetVerificationError(result != null ? result.Get<string>("error", text) : text, receipt, onVerifed);
 		                                     }
 		                        	},
 	                                     //error

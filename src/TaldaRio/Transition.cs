@@ -16,11 +16,10 @@ namespace TaldaRio
         public static void FadeAndLoadLevel(string level, float duration, Color color, bool applyFade = true)
         {
             GameObject go = new GameObject("Fade");
-            // Set after the object is created, because the new object's Awake resets the flag to
-            // false.
-            IsTransitioning = true;
             go.tag = "TransitionManager";
             go.AddComponent<Transition>();
+            // Set after the component is added, because its Awake resets the flag to false.
+            IsTransitioning = true;
             go.GetComponent<Transition>().Fade(level, duration, color, applyFade);
         }
 

@@ -60,6 +60,16 @@ public static class FB
 
     public static DateTime AccessTokenExpiresAt { get; private set; }
 
+    /// <summary>A fresh device: not initialized, nobody logged in (the host calls it at each start).</summary>
+    public static void Reset()
+    {
+        IsInitialized = false;
+        IsLoggedIn = false;
+        AppId = null;
+        UserId = null;
+        AccessToken = null;
+    }
+
     public static void Init(Facebook.InitDelegate onInitComplete, string appId = null, bool cookie = true, bool logging = true,
         bool status = true, bool xfbml = false, bool frictionlessRequests = true, Facebook.HideUnityDelegate onHideUnity = null,
         string authResponse = null)

@@ -34,7 +34,9 @@
 //   POST /api/payment/itunes/GAME/                       {"consume": false, ...}
 //   POST /api/amazonSNS/createEndPoint/IDVIDEOGAME       {"success": "true", "endPointArn", "uid"}
 //   GET  /api/mailing/pushNotification/callback          {"success": true}
+//   POST /api/push/action/...                            {"success": true} (a push's server action, its "url" pointed here)
 //   GET  /static/...                                     files of static/, or 404
+//   GET  /api/social/friends[/ID]                        see BackendSocial.cs
 // Anything else: 404. Every request is logged: one line to stdout and one in Backend.Log.
 using System;
 using System.Collections.Generic;
@@ -76,7 +78,7 @@ namespace Servers
             JsonObject gameServer = ReadJson(Path.Combine(dataFolder, "gameserver.json")) as JsonObject ?? new JsonObject();
             Port = (int)GetLong(settings, "port", DefaultPort);
             gameServerPort = (int)GetLong(gameServer, "port", DefaultGameServerPort);
-            zone = GetString(gameServer, "zone", null) ?? GetString(settings, "zone", "Numbies");
+            zone = GetString(gameServer, "zone", null) ?? GetString(settings, "zone", "Game");
             idVideoGame = GetLong(settings, "idVideoGame", 1);
             showPubli = GetBool(settings, "showPubli", false);
             Maintenance = GetBool(settings, "maintenance", false);
@@ -246,6 +248,10 @@ namespace Servers
                     ["uid"] = Get(values, "idUser") ?? "0"
                 });
             if (get && Is(s, "api", "mailing", "pushNotification", "callback") && s.Length == 4)
+                return Reply.Json(new JsonObject { ["success"] = true });
+            if (get && Is(s, "api", "social", "friends"))
+                return SocialFriends(s);
+            if (post && Is(s, "api", "push", "action"))
                 return Reply.Json(new JsonObject { ["success"] = true });
 
             return null;

@@ -34,10 +34,12 @@
 //     {"roomVars": {..}}           a room variables update of the client's room
 //     {"userVars": {..}}           a user variables update of the client's user
 //     {"e": ...}                   any message of the wire format, sent as it is
-//   A command with no replies file gets no answer. In a reply, the text "$now" as a value is
-//   replaced by the current time in Unix milliseconds (e.g. {"t": "long", "v": "$now"}).
+//     {"wait": SECONDS}            a pause before the next reply (as a rival's move comes later)
+//   A command with no replies file gets no answer, nor does one from a client not logged in. In a reply, the text "$now" as a value is
+//   replaced by the current time in Unix milliseconds (e.g. {"t": "long", "v": "$now"}), and
+//   "$now+N" by that time plus N milliseconds.
 //
-// Every request is logged as one line, to stdout and to GameServer.Log: "login NAME ZONE
+// Every request is logged as one line, to stdout and to GameServer.Log (cleared at Start): "login NAME ZONE
 // {params}", "logout", "ext CMD {params}" (params as plain JSON), "subscribe GROUP",
 // "unsubscribe GROUP". GameServer.Push sends a scripted reply (same forms as above) to every
 // logged-in client.
@@ -86,6 +88,7 @@ namespace Servers
         public static void Start(string dataFolder)
         {
             Stop();
+            ClearLog();
             folder = dataFolder;
             string configPath = Path.Combine(dataFolder, "gameserver.json");
             config = File.Exists(configPath) ? JsonNode.Parse(File.ReadAllText(configPath)).AsObject() : new JsonObject();
@@ -115,6 +118,18 @@ namespace Servers
                     client.Tcp.Close();
                 clients.Clear();
             }
+        }
+
+        /// <summary>Closes every client's connection, as a lost network does; the server keeps listening.</summary>
+        public static void DropClients()
+        {
+            lock (clients)
+            {
+                foreach (Client client in clients)
+                    client.Tcp.Close();
+                clients.Clear();
+            }
+            AddLog("drop");
         }
 
         /// <summary>
@@ -212,7 +227,7 @@ namespace Servers
                     string cmd = Text(request, "cmd");
                     AddLog("ext " + cmd + " " + Plain(request["params"]));
                     string path = Path.Combine(folder, "replies", cmd + ".json");
-                    if (File.Exists(path))
+                    if (client.User != null && File.Exists(path))
                         SendReplies(client, JsonNode.Parse(File.ReadAllText(path)), cmd);
                     break;
                 }
@@ -291,6 +306,10 @@ namespace Servers
             {
                 Send(client, reply.DeepClone().AsObject());
             }
+            else if (reply["wait"] != null)
+            {
+                Thread.Sleep((int)(reply["wait"].GetValue<double>() * 1000));
+            }
             else if (reply["room"] != null)
             {
                 JsonObject room = reply["room"] is JsonObject ? reply["room"].DeepClone().AsObject() : FindRoom(Text(reply, "room"));
@@ -356,8 +375,8 @@ namespace Servers
                 return result;
             }
             string text;
-            if (node is JsonValue && ((JsonValue)node).TryGetValue(out text) && text == "$now")
-                return JsonValue.Create(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            if (node is JsonValue && ((JsonValue)node).TryGetValue(out text) && (text == "$now" || text.StartsWith("$now+")))
+                return JsonValue.Create(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (text == "$now" ? 0 : long.Parse(text.Substring(5))));
             return node == null ? null : node.DeepClone();
         }
 

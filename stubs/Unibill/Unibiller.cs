@@ -107,7 +107,7 @@ public static class Unibiller
         }
         try
         {
-            using (JsonDocument document = JsonDocument.Parse(config))
+            using (JsonDocument document = JsonDocument.Parse(config, new JsonDocumentOptions { AllowTrailingCommas = true }))
             {
                 JsonElement purchasableItems;
                 if (document.RootElement.ValueKind != JsonValueKind.Object

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Android bridge (AndroidJavaObject/Class) and the on-screen keyboard. No Java side:
-// calls are logged and answer empty values (a Java object answers a new empty object).
+// calls are logged and answer empty values (a Java object answers a new empty object), except the push plugin's (AndroidPushPlugin.cs)
+// and the Google+ login's (AndroidGooglePlusPlugin.cs).
 using System;
 using System.Collections.Generic;
 
@@ -35,11 +36,23 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
+            object answer;
+            if (className == AndroidGooglePlusPlugin.ClassName && AndroidGooglePlusPlugin.TryCall(methodName, args, out answer))
+            {
+                Debug.Log("AndroidJavaObject " + className + "." + methodName + " (Google+ plugin stand-in)");
+                return;
+            }
             Debug.Log("AndroidJavaObject " + className + "." + methodName + " (no Java side)");
         }
 
         public T Call<T>(string methodName, params object[] args)
         {
+            object answer;
+            if (className == AndroidGooglePlusPlugin.ClassName && AndroidGooglePlusPlugin.TryCall(methodName, args, out answer) && answer is T)
+            {
+                Debug.Log("AndroidJavaObject " + className + "." + methodName + " (Google+ plugin stand-in): " + answer);
+                return (T)answer;
+            }
             Debug.Log("AndroidJavaObject " + className + "." + methodName + " (no Java side)");
             return Answer<T>();
         }
@@ -51,6 +64,16 @@ namespace UnityEngine
 
         public T CallStatic<T>(string methodName, params object[] args)
         {
+            object answer;
+            if (className == AndroidGooglePlusPlugin.ClassName && methodName == "GetInstance" && typeof(T) == typeof(AndroidJavaObject))
+            {
+                return (T)(object)new AndroidJavaObject(className);
+            }
+            if (AndroidPushPlugin.TryAnswer(className, methodName, out answer) && answer is T)
+            {
+                Debug.Log("AndroidJavaClass " + className + "." + methodName + " (push plugin stand-in): " + answer);
+                return (T)answer;
+            }
             Debug.Log("AndroidJavaClass " + className + "." + methodName + " (no Java side)");
             return Answer<T>();
         }

@@ -23,7 +23,18 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name)
+        // Names of objects made by code (new GameObject, Instantiate): Find of such a name with no match gives null, as in Unity.
+        internal static readonly HashSet<string> CodeMadeNames = new HashSet<string>();
+
+        public GameObject(string name) : this(name, false)
+        {
+            lock (CodeMadeNames)
+            {
+                CodeMadeNames.Add(name ?? string.Empty);
+            }
+        }
+
+        GameObject(string name, bool placeholder)
         {
             this.name = name;
             ownTransform = new Transform(this);
@@ -42,7 +53,7 @@ namespace UnityEngine
         // An object made by the engine for a missing asset, scene object or child.
         internal static GameObject MakePlaceholder(string name, Transform parent, bool asAsset)
         {
-            GameObject go = new GameObject(name);
+            GameObject go = new GameObject(name, true);
             go.isPlaceholder = true;
             go.isAsset = asAsset;
             if (!ReferenceEquals(parent, null))
@@ -185,8 +196,16 @@ namespace UnityEngine
             Component c = FindOwn(type);
             if (ReferenceEquals(c, null) && InPlaceholder && CanMake(type))
             {
-                c = AddComponent(type);
+                c = MakeOnRequest(type);
             }
+            return c;
+        }
+
+        // A component made on request stands for one the asset held, which woke when the asset was made: it wakes even on an inactive object.
+        Component MakeOnRequest(Type type)
+        {
+            Component c = AddComponent(type);
+            StandInEngine.WakeMadeOnRequest(c);
             return c;
         }
 
@@ -260,7 +279,7 @@ namespace UnityEngine
             Component found = SearchChildren(type, includeInactive);
             if (ReferenceEquals(found, null) && InPlaceholder && CanMake(type))
             {
-                found = AddComponent(type);
+                found = MakeOnRequest(type);
             }
             return found;
         }
@@ -356,7 +375,7 @@ namespace UnityEngine
             }
             if (InPlaceholder && CanMake(type))
             {
-                return AddComponent(type);
+                return MakeOnRequest(type);
             }
             return null;
         }
@@ -452,6 +471,13 @@ namespace UnityEngine
                 if (parts.Length == 1 ? go.name == path : go.transform.PathEndsWith(parts, name.StartsWith("/")))
                 {
                     return go;
+                }
+            }
+            lock (CodeMadeNames)
+            {
+                if (CodeMadeNames.Contains(parts[0]))
+                {
+                    return null;
                 }
             }
             // The scene file that would have held it is not written: a placeholder root stands for it.

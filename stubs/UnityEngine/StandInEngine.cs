@@ -77,6 +77,10 @@ namespace UnityEngine
                 go.isDestroyed = true;
             }
             objects.Clear();
+            lock (GameObject.CodeMadeNames)
+            {
+                GameObject.CodeMadeNames.Clear();
+            }
             behaviours.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
@@ -89,6 +93,7 @@ namespace UnityEngine
             Resources.ClearCache();
             PlayerPrefs.Forget();
             TouchScreenKeyboard.Opened.Clear();
+            AndroidGooglePlusPlugin.Reset();
             QuitRequested = false;
             OpenedUrls.Clear();
         }
@@ -267,7 +272,8 @@ namespace UnityEngine
             }
         }
 
-        // A null public or [SerializeField] field of type GameObject or a component type gets a placeholder prefab named after the field.
+        // A null public or [SerializeField] field of type GameObject or a component type gets a placeholder prefab named after the field;
+        // one of a List type gets an empty list, as Unity's serializer gives.
         static void FillPlaceholderFields(Component c)
         {
             if (placeholderFillDepth > 2)
@@ -298,6 +304,10 @@ namespace UnityEngine
                         {
                             GameObject prefab = GameObject.MakePlaceholder(f.Name, null, true);
                             f.SetValue(c, prefab.GetComponent(ft));
+                        }
+                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                        {
+                            f.SetValue(c, Activator.CreateInstance(ft));
                         }
                     }
                 }
@@ -393,6 +403,15 @@ namespace UnityEngine
             catch (Exception)
             {
                 return value;
+            }
+        }
+
+        internal static void WakeMadeOnRequest(Component c)
+        {
+            MonoBehaviour mb = c as MonoBehaviour;
+            if (!ReferenceEquals(mb, null) && !mb.isDestroyed)
+            {
+                Wake(mb);
             }
         }
 

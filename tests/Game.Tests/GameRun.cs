@@ -20,6 +20,7 @@ namespace Game.Tests
 
         public GameRun(Action<GameRun> prepare = null, string player = null)
         {
+            StaticState.SaveOnce();
             root = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"));
             Data = Path.Combine(root, "data");
             Player = player ?? Path.Combine(root, ".player");
@@ -65,10 +66,30 @@ namespace Game.Tests
             return condition();
         }
 
+        /// <summary>
+        /// Logs in with e-mail and password as a user does (ButtonLogin, PopupLogin) once the login scene
+        /// has asked the backend for the token's status, and waits for PreLobbyScene.
+        /// </summary>
+        public void LogIn(string email = "test@example.com", string password = "secret")
+        {
+            if (!WaitFor(() => Log.Contains(":CONN: TalsaVik status"), 30))
+            {
+                throw new InvalidOperationException("the login scene never checked the login status:\n" + Log);
+            }
+            Run("touch ButtonLogin", "wait 0.5", "type TextFieldMail " + email, "type TextFieldPassword " + password, "touch ButtonLogin");
+            if (!WaitFor(() => Application.loadedLevelName == "PreLobbyScene", 30))
+            {
+                throw new InvalidOperationException("the login never reached PreLobbyScene:\n" + Log);
+            }
+        }
+
         public void Dispose()
         {
+            // A scene change still fading keeps the game's static Transition.IsTransitioning set for the next run.
+            WaitFor(() => !TaldaRio.Transition.IsTransitioning, 5);
             Host.Stop();
             StandInEngine.Reset();
+            StaticState.Restore();
             try
             {
                 Directory.Delete(root, true);

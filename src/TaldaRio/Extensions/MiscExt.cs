@@ -523,10 +523,9 @@ namespace TaldaRio.Extensions
 				// repeated key makes Add throw.
 				if(kV.Length == 2)
 				{
-					// Keys and values are escaped on parse, so BuildURL can merge them with the
-					// escaped urlParams in one dictionary; a query that is already escaped gets
-					// escaped a second time.
-					p.Add(WWW.EscapeURL(kV[0]),WWW.EscapeURL(kV[1]));
+					// Keys and values are kept as the query has them (already escaped), so BuildURL
+					// can merge them with the escaped urlParams in one dictionary.
+					p.Add(kV[0],kV[1]);
 				}
 			}
 			return p;

@@ -1,0 +1,211 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class FrameworkTests
+    {
+        static IShouter Shouter
+        {
+            get { return PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.Shouter; }
+        }
+
+        static DownloadController Downloads
+        {
+            get { return GameController.Instance == null ? null : GameController.Instance.DownloadController; }
+        }
+
+        static int Requests(string path)
+        {
+            lock (Servers.Backend.Log)
+            {
+                return Servers.Backend.Log.Count(l => l.Contains(path));
+            }
+        }
+
+        // The first bytes of a PNG of that size (the engine stand-in reads the size from its header).
+        static byte[] Png(int width, int height)
+        {
+            byte[] png = new byte[24];
+            new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52 }.CopyTo(png, 0);
+            png[18] = (byte)(width >> 8); png[19] = (byte)width;
+            png[22] = (byte)(height >> 8); png[23] = (byte)height;
+            return png;
+        }
+
+        static void WriteBytes(GameRun run, string relative, byte[] bytes)
+        {
+            string path = Path.Combine(run.Data, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, bytes);
+        }
+
+        [Fact]
+        public void SettingsButtonTurnsMusicAndEffectsOffAndKeepsThem()
+        {
+            using (GameRun run = new GameRun())
+            {
+                // The login scene plays the game bank's background music through the shouter.
+                Assert.True(run.WaitFor(() => Shouter != null && Shouter.IsMusicPlaying(), 10));
+                Assert.Contains(":Shouter: ShoutMusic taldario.commonshouterkeys.backgroundmusic", run.Log);
+                AudioSource music = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.isPlaying);
+                Assert.Equal("background", music.clip.name);
+
+                // The corner menu's settings button, as the prefab holds it.
+                new GameObject("ButtonSettings").AddComponent<SettingsCornerButton>();
+                run.Run("touch ButtonSettings", "touch CheckBoxMusic", "touch CheckBoxSound", "wait 1.5");
+
+                Assert.Equal(0, PlayerPrefs.GetInt("musicEnabled", 1));
+                Assert.Equal(0, PlayerPrefs.GetInt("sfxEnabled", 1));
+                Assert.Equal(0f, music.volume);
+                Assert.False(AudioManager.Instance.IsMusicEnabled() || AudioManager.Instance.IsSfxEnabled());
+            }
+        }
+
+        static tk2dTextMesh MakeLabel(string key)
+        {
+            GameObject go = new GameObject(key);
+            tk2dTextMesh text = go.AddComponent<tk2dTextMesh>();
+            LocalizedLabel label = go.AddComponent<LocalizedLabel>();
+            label.IsKeyAbsolute = true;
+            label.LocaleKey = key;
+            return text;
+        }
+
+        [Fact]
+        public void LabelsShowDownloadedTranslationsWithEnglishFallback()
+        {
+            StandInEngine.SystemLanguage = SystemLanguage.Spanish;
+            try
+            {
+                using (GameRun run = new GameRun(r =>
+                {
+                    r.WriteData("backend/translations/common_en.properties", "__LAST_UPDATE__=5\nTitle.Common=Welcome\n");
+                    r.WriteData("backend/translations/numbers_es.properties", "__LAST_UPDATE__=7\nTitle.Game=Hola\n");
+                }))
+                {
+                    tk2dTextMesh common = MakeLabel("Title.Common");
+                    tk2dTextMesh game = MakeLabel("Title.Game");
+                    Assert.True(run.WaitFor(() => common.text == "Welcome" && game.text == "Hola", 10), common.text + " / " + game.text);
+                    // No Spanish common file: English is fetched and not kept; the Spanish game file is kept with its date.
+                    Assert.True(Requests("/api/translations/unity/common_es.properties") + Requests("/api/translations/unity/common_es/lastUpdate") > 0);
+                    Assert.Equal("0", PlayerPrefs.GetString(Locales.CommonLastUpdateKey, "0"));
+                    Assert.Equal("7", PlayerPrefs.GetString(Locales.GameLastUpdateKey, "0"));
+                    run.Run("show");
+                    Assert.Contains("label: Title.Game = Hola", run.Log);
+                }
+            }
+            finally
+            {
+                StandInEngine.SystemLanguage = SystemLanguage.English;
+            }
+        }
+
+        [Fact]
+        public void RemoteSpriteDownloadsFromContentHostAndCachesOnDisk()
+        {
+            using (GameRun run = new GameRun(r => WriteBytes(r, "backend/static/promo/banner/2x/image.png", Png(64, 32))))
+            {
+                Assert.True(run.WaitFor(() => Downloads != null && Downloads.Initialized && GameController.Instance.globalSerivicesStarted, 10));
+                RemoteSprite sprite = new GameObject("Banner").AddComponent<RemoteSprite>();
+                Assert.True(Show(run, sprite, "promo/banner.png"));
+                Assert.Equal(64, sprite.GetComponentInChildren<SpriteRenderer>().sprite.texture.width);
+                Assert.Equal(1, Requests("GET /static/promo/banner/2x/image.png"));
+
+                // Within its hour the image comes from the disk cache; each use renews the entry with the
+                // lifetime given, so a lifetime of 0 makes the next use fetch it again.
+                sprite.Cachevalue = 0;
+                Assert.True(Show(run, sprite, "promo/banner.png"));
+                Assert.Equal(1, Requests("GET /static/promo/banner/2x/image.png"));
+                Assert.True(Show(run, sprite, "promo/banner.png"));
+                Assert.Equal(2, Requests("GET /static/promo/banner/2x/image.png"));
+
+                // A missing image is tried under both layouts and reported as failed.
+                Assert.False(Show(run, sprite, "promo/none.png"));
+                Assert.Equal(1, Requests("GET /static/promo/2x/noneEn.png"));
+            }
+        }
+
+        static bool Show(GameRun run, RemoteSprite sprite, string image)
+        {
+            bool? shown = null;
+            sprite.SetSprite(image, ok => shown = ok);
+            Assert.True(run.WaitFor(() => shown != null, 10));
+            return shown.Value;
+        }
+
+        [Fact]
+        public void MasterBundleConfigFromContentHostLoadsItsBundles()
+        {
+            const string folder = "backend/static/unity/assetBundles/numbers/android/";
+            using (GameRun run = new GameRun(r =>
+            {
+                r.WriteData(folder + "master.json", "{\"name\": \"lobby\", \"version\": 3, \"bundles\": [{\"name\": \"ui\", \"version\": 3},"
+                    + " {\"name\": \"extra\", \"version\": 1, \"isrequired\": false}, {\"name\": \"sounds\", \"version\": 2}],"
+                    + " \"collections\": {\"Main\": [0, 2, 9]}}");
+                WriteBytes(r, folder + "ui.unity3d", new byte[] { 1, 2, 3 });
+            }))
+            {
+                Assert.True(run.WaitFor(() => Downloads != null && Downloads.Initialized && GameController.Instance.globalSerivicesStarted, 10));
+                string url = GameController.GetGlobalString("static_content_server_url", null) + "/unity/assetBundles/numbers/android/master.json";
+                AssetBundleManager.MasterBundleConfig master = null;
+                Downloads.Download(url, DownloadController.FileType.binary, DownloadController.CacheType.ExpireTime, 3600, (ok, data) =>
+                {
+                    master = AssetBundleManager.MasterBundleConfig.CreateOrNull(DownloadController.GetDownloadPath(DownloadController.FileType.binary, Utils.FileNameFromURL(url)));
+                    return data;
+                });
+                Assert.True(run.WaitFor(() => master != null, 10));
+                Assert.Equal(new[] { "ui", "extra", "sounds" }, master.BundleList.Select(b => b.Name));
+                Assert.Equal(new[] { "ui", "sounds" }, master.GetBundlesFromCollection("main").Select(b => b.Name));
+
+                // "sounds" is required and missing: the set is not registered.
+                bool? loaded = null;
+                master.Load(ok => loaded = ok);
+                Assert.True(run.WaitFor(() => loaded != null, 10));
+                Assert.False(loaded);
+                Assert.Empty(AssetBundleManager.Instance.MasterBundles);
+                Assert.True(AssetBundleManager.Instance.HasAssetBundle("ui"));
+                Assert.Equal(1, Requests("GET /static/unity/assetBundles/numbers/android/ui.unity3d?bundle_version=3 -> 200"));
+
+                // Once it is there, the optional missing bundle does not stop the set.
+                WriteBytes(run, folder + "sounds.unity3d", new byte[] { 4 });
+                loaded = null;
+                master.Load(ok => loaded = ok);
+                Assert.True(run.WaitFor(() => loaded != null, 10));
+                Assert.True(loaded);
+                Assert.Same(master, AssetBundleManager.Instance.MasterBundles.Single());
+            }
+        }
+    
+
+        [Fact]
+        public void FrameworkLobbyCreatesGameAndPlaysNow()
+        {
+            using (GameRun run = new GameRun(r => r.WriteData("gameserver.json", File.ReadAllText(Path.Combine(r.Data, "gameserver.json")).Replace("[\"Tester\", 1, 0,", "[12, {\"t\": \"long\", \"v\": 100000}, {\"t\": \"long\", \"v\": 0},"))))
+            {
+                // A game with the framework's own lobby: its lobby scene holds TaldaRio.LobbyScene.
+                run.Host.Scenes["PreLobbyScene"] = new[] { "TaldaRio.LobbyScene" };
+                run.LogIn();
+                run.Run("wait 2", "touch ButtonCreateGame", "wait 2", "touch CheckBoxPlayers3", "touch ButtonCreate", "wait 1");
+                Assert.Contains(Servers.GameServer.Log, l => l.StartsWith("ext room.new {\"numUsers\":3,\"coinsl\":5000,\"private\":false"));
+
+                // This game's client has no game modes: play now asks for a room at once.
+                run.Run("touch ButtonPlayNow", "wait 0.5");
+                Assert.Contains(Servers.GameServer.Log, l => l.StartsWith("ext room.play {\"guest\":true"));
+
+                // With modes, the lobby's mode picker: the next mode, remembered.
+                LobbyScene lobby = (LobbyScene)GameController.GetCurrentScene();
+                lobby.OpenPopup<PopupPlayNow>(p => p.Init(new[] { new PopupCreateGame.GameMode { ServerKey = "classic", LocaleKey = "Mode.Classic" }, new PopupCreateGame.GameMode { ServerKey = "fast", LocaleKey = "Mode.Fast" } }));
+                run.Run("wait 1");
+                UnityEngine.Object.FindObjectOfType<PopupPlayNow>().GetChildCheckBox("checkbox"); // as the prefab holds it
+                run.Run("touch ButtonGameModeNext", "touch PopupPlayNow/checkbox", "touch PopupPlayNow/ButtonCreate", "wait 0.5");
+                Assert.Contains(Servers.GameServer.Log, l => l.StartsWith("ext room.play {\"gameMode\":\"fast\""));
+                Assert.Equal("fast", PlayerPrefs.GetString(PopupPlayNow.PLAYNOW_KEY, null));
+            }
+        }
+    }
+}
