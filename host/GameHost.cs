@@ -376,6 +376,13 @@ namespace Host
         // A text field has SetText(string) (TaldaRio.TextField); a label has a settable text property (tk2dTextMesh).
         bool SetText(Component c, string text)
         {
+            // A field whose keyboard is open (it was touched) gets the text there, with done pressed.
+            FieldInfo kb = c.GetType().GetField("kb", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (kb != null && kb.FieldType == typeof(TouchScreenKeyboard) && TouchScreenKeyboard.Opened.Contains(kb.GetValue(c)))
+            {
+                ((TouchScreenKeyboard)kb.GetValue(c)).Enter(text);
+                return true;
+            }
             MethodInfo set = c.GetType().GetMethod("SetText", BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(string) }, null);
             if (set != null)
             {

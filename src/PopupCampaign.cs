@@ -47,7 +47,9 @@ public class PopupCampaign : Popup {
       };
 
     // The popup stays hidden and not closable until ShowCampaign's coroutine calls OpenCampaign.
+    // Open shows a hidden popup again only when it is stackable, as the campaign prefabs are.
     this.Closable = false;
+    this.isStackable = true;
     gameObject.SetActive(false);
     Campaign = campaign;
 

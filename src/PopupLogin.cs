@@ -76,11 +76,45 @@ public class PopupLogin : Popup
   }
 
   /// <summary>
-  /// At login any password given is sent; the strength rules apply at sign-up only.
+  /// A password passes only if it has at least 5 characters, at least one letter and one digit, and
+  /// is not on the list below. The match is exact and case-sensitive.
   /// </summary>
   bool ValidatePassword()
   {
-    return !string.IsNullOrEmpty(password);
+    var invalidPasswordList = new List<string>(){
+      "1qaz2wsx",
+      "123qwe",
+      "abcd1234",
+      "trustno1",
+      "1q2w3e",
+      "snoopy1",
+      "adobe123",
+      "abc123",
+      "adobe1",
+      "password1",
+      "1q2w3e4r"
+    };
+
+    if (password.Length < 5)
+    {
+      return false;
+    }
+    if (!password.Any(char.IsLetter))
+    {
+      return false;
+    }
+
+    if (!password.Any(char.IsDigit))
+    {
+      return false;
+    }
+
+
+    if (invalidPasswordList.Contains(password))
+    {
+      return false;
+    }
+    return true;
   }
 
   bool ValidateMail()

@@ -1,6 +1,6 @@
 // Stand-in for the Unibill in-app purchase library (Unibiller, PurchasableItem, PurchaseEvent): no store is reached and
 // nothing is paid. Initialise raises onBillerReady; items are those of the cached Unibill configuration the game stores in
-// PlayerPrefs ("purchasableItems": { "<id>": { "localizedPriceString" or "price": ... } }); every purchase is cancelled.
+// PlayerPrefs ("purchasableItems": { "<id>": { "localizedPriceString" or "price": ... } }); every purchase fails (unpaid).
 // Only a test's own call to CompleteNextPurchaseForTest makes the next purchase complete.
 using System;
 using System.Collections.Generic;
@@ -86,10 +86,10 @@ public static class Unibiller
             }
             return;
         }
-        // No store: the purchase does not go through.
-        if (onPurchaseCancelled != null)
+        // No store: the purchase is not paid.
+        if (onPurchaseFailed != null)
         {
-            onPurchaseCancelled(item);
+            onPurchaseFailed(item);
         }
     }
 

@@ -96,7 +96,7 @@ namespace Game.Tests
         static void AddAdminAndEnableLog(GameRun run)
         {
             JsonNode accounts = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(run.Data, "backend/accounts.json")));
-            accounts.AsArray().Add(JsonNode.Parse("{\"email\":\"admin@example.com\",\"password\":\"secret\",\"idUser\":1002,\"nick\":\"Boss\",\"token\":\"tok-1002-admin\",\"gender\":\"MALE\"}"));
+            accounts.AsArray().Add(JsonNode.Parse("{\"email\":\"admin@example.com\",\"password\":\"secret1\",\"idUser\":1002,\"nick\":\"Boss\",\"token\":\"tok-1002-admin\",\"gender\":\"MALE\"}"));
             run.WriteData("backend/accounts.json", accounts.ToJsonString());
             JsonNode server = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(run.Data, "gameserver.json")));
             server["users"]["Boss"] = JsonNode.Parse("{\"id\":2,\"name\":\"Boss\",\"privilegeId\":3,\"vars\":{\"uc\":{\"t\":\"array\",\"v\":[\"Boss\",1,0,{\"t\":\"long\",\"v\":1002}]}}}");

@@ -70,7 +70,7 @@ namespace Game.Tests
         /// Logs in with e-mail and password as a user does (ButtonLogin, PopupLogin) once the login scene
         /// has asked the backend for the token's status, and waits for PreLobbyScene.
         /// </summary>
-        public void LogIn(string email = "test@example.com", string password = "secret")
+        public void LogIn(string email = "test@example.com", string password = "secret1")
         {
             if (!WaitFor(() => Log.Contains(":CONN: TalsaVik status"), 30))
             {

@@ -49,12 +49,12 @@ namespace Game.Tests
             using (GameRun run = new GameRun())
             {
                 WaitForStatusCheck(run);
-                run.Run("touch ButtonLogin", "wait 0.5", "type TextFieldPassword secret", "touch ButtonLogin", "wait 0.5");
+                run.Run("touch ButtonLogin", "wait 0.5", "type TextFieldPassword secret1", "touch ButtonLogin", "wait 0.5");
                 Assert.Contains("PopupError", Popups());
                 Assert.Contains("signuperrors.badlogin", run.Log);
                 Assert.False(Sent("/api/platform/login/"));
 
-                run.Run("type TextFieldMail test@example.com", "type TextFieldPassword wrong", "touch PopupLogin/ButtonLogin");
+                run.Run("type TextFieldMail test@example.com", "type TextFieldPassword wrong1", "touch PopupLogin/ButtonLogin");
                 Assert.True(run.WaitFor(() => Popups().Contains("PopupPasswordError"), 10), run.Log);
                 run.Run("wait 1");
                 Assert.Equal("LoginScene", Application.loadedLevelName);
