@@ -61,7 +61,7 @@ namespace Host
         {
             string full = Path.GetFullPath(dataFolder).TrimEnd('/', '\\');
             byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(full));
-            return Path.Combine(Path.GetTempPath(), "numbies-player-" + Convert.ToHexString(hash, 0, 6).ToLowerInvariant());
+            return Path.Combine(Path.GetTempPath(), "game-player-" + Convert.ToHexString(hash, 0, 6).ToLowerInvariant());
         }
 
         /// <summary>Starts the stand-in servers on the data folder and loads the first scene.</summary>

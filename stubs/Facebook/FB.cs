@@ -3,7 +3,7 @@
 // file <DataFolder>/facebook/<path>.json of the run (path without its query, each character other than a letter, digit,
 // '.', '-' or '_' made '_', e.g. "v2.0_me_invitable_friends.json"), {"data":[]} where there is none. A login reads its
 // user id and token from <DataFolder>/facebook/login.json ({"user_id": ..., "access_token": ...}) where there is one.
-// Dialogs (app requests, feed) answer with a plain success.
+// Dialogs (app requests, feed) answer with a plain success; FB.AppRequests keeps the recipients of each app request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +48,9 @@ public static class FB
     // The run's data folder (set by the host or a test); null means no files, so every request gets the empty answer.
     public static string DataFolder;
 
+    // The recipients of each app request (invitation) since the last Reset.
+    public static readonly List<string[]> AppRequests = new List<string[]>();
+
     public static bool IsInitialized { get; private set; }
 
     public static bool IsLoggedIn { get; private set; }
@@ -68,6 +71,7 @@ public static class FB
         AppId = null;
         UserId = null;
         AccessToken = null;
+        AppRequests.Clear();
     }
 
     public static void Init(Facebook.InitDelegate onInitComplete, string appId = null, bool cookie = true, bool logging = true,
@@ -144,6 +148,7 @@ public static class FB
         {
             recipients.AddRange(to);
         }
+        AppRequests.Add(to ?? new string[0]);
         Answer(callback, Facebook.MiniJSON.Json.Serialize(new Dictionary<string, object>
         {
             { "request", NextId() },

@@ -1,11 +1,9 @@
 // Stand-in for the Facebook SDK's Facebook.MiniJSON.Json: JSON text to Dictionary<string, object> / List<object> (numbers
-// as long, or double when they have a fraction or exponent) and back. Parsing goes through System.Text.Json; text that
+// as long, or double when they have a fraction or exponent) and back, both through System.Text.Json; text that
 // does not parse gives null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Text;
 using System.Text.Json;
 
 namespace Facebook.MiniJSON
@@ -33,9 +31,7 @@ namespace Facebook.MiniJSON
 
         public static string Serialize(object obj)
         {
-            StringBuilder builder = new StringBuilder();
-            Write(obj, builder);
-            return builder.ToString();
+            return JsonSerializer.Serialize(obj);
         }
 
         private static object FromElement(JsonElement element)
@@ -72,96 +68,6 @@ namespace Facebook.MiniJSON
                 default:
                     return null;
             }
-        }
-
-        private static void Write(object value, StringBuilder builder)
-        {
-            if (value == null)
-            {
-                builder.Append("null");
-            }
-            else if (value is string || value is char)
-            {
-                WriteString(value.ToString(), builder);
-            }
-            else if (value is bool)
-            {
-                builder.Append((bool)value ? "true" : "false");
-            }
-            else if (value is IDictionary)
-            {
-                builder.Append('{');
-                bool first = true;
-                foreach (DictionaryEntry entry in (IDictionary)value)
-                {
-                    if (!first)
-                    {
-                        builder.Append(',');
-                    }
-                    WriteString(entry.Key.ToString(), builder);
-                    builder.Append(':');
-                    Write(entry.Value, builder);
-                    first = false;
-                }
-                builder.Append('}');
-            }
-            else if (value is IList)
-            {
-                builder.Append('[');
-                bool first = true;
-                foreach (object item in (IList)value)
-                {
-                    if (!first)
-                    {
-                        builder.Append(',');
-                    }
-                    Write(item, builder);
-                    first = false;
-                }
-                builder.Append(']');
-            }
-            else if (value is float || value is double)
-            {
-                builder.Append(Convert.ToDouble(value, CultureInfo.InvariantCulture).ToString("R", CultureInfo.InvariantCulture));
-            }
-            else if (value is int || value is long || value is short || value is byte || value is sbyte
-                     || value is uint || value is ulong || value is ushort || value is decimal)
-            {
-                builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
-            }
-            else
-            {
-                WriteString(value.ToString(), builder);
-            }
-        }
-
-        private static void WriteString(string text, StringBuilder builder)
-        {
-            builder.Append('"');
-            foreach (char c in text)
-            {
-                switch (c)
-                {
-                    case '"': builder.Append("\\\""); break;
-                    case '\\': builder.Append("\\\\"); break;
-                    case '\b': builder.Append("\\b"); break;
-                    case '\f': builder.Append("\\f"); break;
-                    case '\n': builder.Append("\\n"); break;
-                    case '\r': builder.Append("\\r"); break;
-                    case '\t': builder.Append("\\t"); break;
-                    default:
-                        if (c < ' ')
-                        {
-                            builder.Append("\\u").Append(((int)c).ToString("x4"));
-                        }
-                        else
-                        {
-                            builder.Append(c);
-                        }
-                        break;
-                }
-            }
-            builder.Append('"');
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: GameObject, Component and Behaviour (plain object model, run by StandInEngine).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -32,6 +33,21 @@ namespace UnityEngine
             {
                 CodeMadeNames.Add(name ?? string.Empty);
             }
+        }
+
+        static HashSet<string> behaviourClassNames;
+
+        // An object named after one of the game's behaviour classes (a popup, a widget) is made by the code
+        // from that class's prefab: Find of such a name with no match gives null, as in Unity.
+        static bool IsBehaviourClassName(string name)
+        {
+            if (behaviourClassNames == null)
+            {
+                behaviourClassNames = new HashSet<string>(typeof(GameObject).Assembly.GetTypes()
+                    .Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && t.Namespace != "UnityEngine")
+                    .Select(t => t.Name));
+            }
+            return behaviourClassNames.Contains(name);
         }
 
         GameObject(string name, bool placeholder)
@@ -475,7 +491,7 @@ namespace UnityEngine
             }
             lock (CodeMadeNames)
             {
-                if (CodeMadeNames.Contains(parts[0]))
+                if (CodeMadeNames.Contains(parts[0]) || IsBehaviourClassName(parts[0]))
                 {
                     return null;
                 }

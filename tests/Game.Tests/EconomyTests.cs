@@ -143,7 +143,8 @@ namespace Game.Tests
             }))
             {
                 run.LogIn();
-                Assert.True(run.WaitFor(() => run.Host.FindActive("PopupCampaignSingle").Count > 0), run.Log);
+                // The banner's image is fetched first (real requests: allow for a loaded machine).
+                Assert.True(run.WaitFor(() => run.Host.FindActive("PopupCampaignSingle").Count > 0, 60), run.Log);
                 string shown = Shown(run);
                 Assert.Contains("WidgetCampaignGeneric/LabelTitle = Big offer", shown);
                 Assert.DoesNotContain("In game", shown);

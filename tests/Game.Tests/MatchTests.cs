@@ -180,6 +180,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DoubleOrNothingAfterTheEndOffersTheNextPrizeAndSendsTheChoice()
+        {
+            string last = Status(1, new[] { 3, 2 }, 9, 0, 3, 2, 2, 3);
+            string w = "{\"cmd\": \"w\", \"params\": {\"w\": {\"t\": \"int[]\", \"v\": [0]}, \"pl\": " + L(25) + ", \"cl\": " + L(190) + ", \"numbiesStatus\": " + last + "}}";
+            string status = "{\"cmd\": \"doubleOrNothing.status\", \"params\": {\"nextWinl\": " + L(50) + ", \"maxRepeat\": 3}}";
+            using (GameRun run = OpenMatch(Start, prepare: r => { Replies("numbies.select", RoomVars(last), w)(r); Replies("doubleOrNothing.status", status)(r); }))
+            {
+                run.Run("touch NumbieWater");
+                // The end popup asks for the status; a positive next prize opens the roulette a second later.
+                Shows(run, "PopupDoubleOrNothing/LabelDouble", "+50", 30);
+                run.Run("touch PopupDoubleOrNothing/ButtonPlay");
+                Sent(run, "ext doubleOrNothing.execute {\"play\":true,\"attempts\":1}");
+            }
+        }
+
+        [Fact]
         public void PlayerWhoLeftSeesTheLoss()
         {
             using (GameRun run = OpenMatch(Status(0, new int[0], 0, 4, 1, 2, 1, gameData: GameData(100000, 4, true))))

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Servers;
 using UnityEngine;
@@ -23,6 +24,28 @@ namespace Game.Tests
             {
                 go.transform.Find(list + "/Slot" + i);
             }
+        }
+
+        const string OwnProfile = "{\"cmd\": \"lobby.profile\", \"params\": {\"id\": {\"t\": \"long\", \"v\": 1001}, \"n\": \"Tester\", " +
+            "\"p\": {\"t\": \"long[]\", \"v\": [1500, 7]}, \"c\": {\"t\": \"long\", \"v\": 2500}, \"a\": {\"t\": \"int[]\", \"v\": [1, 3]}, " +
+            "\"g\": {\"t\": \"int[]\", \"v\": [20, 5]}, \"wg\": {\"t\": \"int[]\", \"v\": [4, 1]}}}";
+
+        static string Achievement(string id, string category, string type, bool achieved)
+        {
+            return "{\"id\": \"" + id + "\", \"title\": \"Title " + id + "\", \"description\": \"\", \"category\": \"" + category + "\", \"image\": \"\", " +
+                "\"points\": 10, \"t\": \"" + type + "\", \"achieved\": " + (achieved ? "true" : "false") + "}";
+        }
+
+        // A lobby chat message: text, locale, then the sender (name at 1, id at 6).
+        static string Chat(string text, string locale, string sender, long id)
+        {
+            return "{\"cmd\": \"lobby.message\", \"params\": {\"z\": \"LOBBY\", \"d\": [\"" + text + "\", \"" + locale + "\", 0, 0, " +
+                "[\"\", \"" + sender + "\", 0, 0, 0, 0, {\"t\": \"long\", \"v\": " + id + "}], []]}}";
+        }
+
+        static GameObject Active(string name)
+        {
+            return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).First(g => g.activeInHierarchy && g.name == name);
         }
 
         [Fact]
@@ -90,6 +113,169 @@ namespace Game.Tests
                 // The toast itself needs the ToastManager prefab (its pool), which no placeholder holds.
                 Assert.True(run.WaitFor(() => TaldaRio.GameClient.Instance.FriendsConnected != null && TaldaRio.GameClient.Instance.FriendsConnected.ContainsKey(2002)), run.Log);
                 Assert.Contains(Backend.Log, l => l.StartsWith("GET /api/social/friends/2002?"));
+            }
+        }
+        [Fact]
+        public void AchievementsOfProfileShowBarsByCategoryAndNewOneToasts()
+        {
+            using (GameRun run = new GameRun(r => r.WriteData("replies/lobby.achievedAchievements.json", "{\"params\": {\"a\": [" +
+                Achievement("a1", "Games", "A", true) + "," + Achievement("a2", "Games", "A", false) + "," + Achievement("b1", "Social", "B", false) + "]}}")))
+            {
+                run.LogIn();
+                run.Run("wait 1");
+                GameServer.Push(OwnProfile);
+                run.Run("wait 1", "touch ButtonAchievements");
+                Assert.True(run.WaitFor(() => Labels("LabelCategoryName").Length == 2), run.Log);
+                Assert.Contains("ext lobby.achievedAchievements {\"id\":1001}", GameServer.Log);
+                Assert.Equal(new[] { "1 / 3" }, Labels("LabelAchievements"));
+                Assert.Equal(new[] { "Games", "Social" }, Labels("LabelCategoryName").OrderBy(l => l));
+                GameServer.Push("{\"cmd\": \"lobby.achievement\", \"params\": " + Achievement("c1", "Games", "B", true) + "}");
+                Assert.True(run.WaitFor(() => Labels("LabelAchievementName").Contains("Title c1")), run.Log);
+            }
+        }
+
+        [Fact]
+        public void LobbyChatSendsShowsOwnLocaleCountsUnreadAndReports()
+        {
+            using (GameRun run = new GameRun(r => r.WriteData("replies/lobby.message.json", "[" + Chat("hello", "en", "Tester", 1001) + "," +
+                Chat("hola", "es", "Pepe", 3003) + "," + Chat("hi Tester", "en", "Bea", 2002) + "]")))
+            {
+                run.LogIn();
+                run.Run("wait 1");
+                // The unwritten prefab puts the roll button at the chat's right end (room for the message boxes).
+                Active("ChatRollButton").renderer.bounds = new Bounds(new Vector3(900, 0, 0), new Vector3(100, 100, 0));
+                run.Run("touch ChatRollButton", "wait 1", "touch ChatInputField", "type ChatInputField hello");
+                Assert.True(run.WaitFor(() => Labels("ChatMessageLabel").Contains("hi Tester")), run.Log);
+                Assert.Contains("ext lobby.message {\"m\":\"hello\",\"l\":\"en\"}", GameServer.Log);
+                Assert.DoesNotContain("hola", Labels("ChatMessageLabel"));
+                WidgetChat chat = Object.FindObjectOfType<WidgetChat>();
+                Assert.Equal(0, chat.UnreadMessages);
+                run.Run("touch ChatRollButton", "wait 1");
+                GameServer.Push(Chat("anyone?", "en", "Bea", 2002));
+                Assert.True(run.WaitFor(() => chat.UnreadMessages == 1), run.Log);
+
+                run.Run("touch ReportButton", "wait 1", "touch ButtonReport", "wait 1", "type LabelUserMessage spam", "touch ButtonYes");
+                Assert.True(run.WaitFor(() => GameServer.Log.Any(l => l.StartsWith("ext lobby.report "))), run.Log);
+                string report = GameServer.Log.First(l => l.StartsWith("ext lobby.report "));
+                Assert.Contains("\"m\":\"spam\"", report);
+                Assert.Contains("Bea:hi Tester", report);
+                Assert.Contains("Bea=2002", report);
+            }
+        }
+
+        [Fact]
+        public void ChatOfUnvalidatedAccountOffersTheValidationMail()
+        {
+            using (GameRun run = new GameRun(r => File.WriteAllText(Path.Combine(r.Data, "gameserver.json"),
+                File.ReadAllText(Path.Combine(r.Data, "gameserver.json")).Replace("\"valid\": true", "\"valid\": false"))))
+            {
+                run.LogIn();
+                run.Run("wait 1", "touch ChatRollButton", "wait 1", "touch ChatInputField", "type ChatInputField hello", "wait 1", "touch ButtonBuy");
+                Assert.True(run.WaitFor(() => GameServer.Log.Contains("ext lobby.resendValidationMail {}")), run.Log);
+                Assert.DoesNotContain(GameServer.Log, l => l.StartsWith("ext lobby.message"));
+            }
+        }
+        // Adds global properties (backend/deviceProperty.json) for one run.
+        static void Globals(GameRun r, string properties)
+        {
+            string path = Path.Combine(r.Data, "backend", "deviceProperty.json");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("\"gplus_login_enabled\": true,", "\"gplus_login_enabled\": true, " + properties + ","));
+        }
+
+        [Fact]
+        public void NicknameForAllIsTestedThenChanged()
+        {
+            using (GameRun run = new GameRun(r =>
+            {
+                Globals(r, "\"change_nick_for_all\": true");
+                r.WriteData("replies/lobby.changeNickname.json", "{\"params\": {}}");
+            }))
+            {
+                run.LogIn();
+                run.Run("wait 1");
+                GameServer.Push(OwnProfile);
+                run.Run("wait 1", "touch ButtonChangeNick", "wait 1", "type TextFieldNick ab", "touch ButtonAccept");
+                Assert.True(run.WaitFor(() => Labels("LabelText").Contains("KEY_NOT_FOUND - popupchangenick.invalidlength")), run.Log);
+                run.Run("type TextFieldNick Newbie", "touch ButtonAccept");
+                Assert.True(run.WaitFor(() => Labels("LabelText").Contains("KEY_NOT_FOUND - popupchangenick.changed")), run.Log);
+                Assert.Equal(new[] { "ext lobby.changeNickname {\"nickname\":\"Newbie\",\"test\":true}", "ext lobby.changeNickname {\"nickname\":\"Newbie\",\"test\":false}" },
+                    GameServer.Log.Where(l => l.StartsWith("ext lobby.changeNickname")));
+            }
+        }
+
+        [Fact]
+        public void NicknameChangeItemShowsTheButtonWithItsUses()
+        {
+            using (GameRun run = new GameRun(r =>
+            {
+                Globals(r, "\"change_nick_is_active\": true");
+                r.WriteData("replies/store.inventory.json", "{\"params\": {\"inventory\": [{\"item\": {\"equipmentTypes\": {\"t\": \"string[]\", \"v\": [\"changenickname\"]}, \"maxUses\": 2}}]}}");
+            }))
+            {
+                run.LogIn();
+                run.Run("wait 1");
+                GameServer.Push(OwnProfile);
+                Assert.True(run.WaitFor(() => run.Host.FindActive("ButtonChangeNick").Count == 1), run.Log);
+                run.Run("touch ButtonChangeNick", "wait 1");
+                // The item's uses are counted (the for-all change has none: its label stays hidden).
+                Assert.Single(Labels("LabelUses"));
+            }
+        }
+        [Fact]
+        public void FacebookFriendsInvitedInPagesAndBatchesThenPopupCloses()
+        {
+            using (GameRun run = new GameRun(r =>
+            {
+                r.WriteData("facebook/v2.0_me_invitable_friends.json", "{\"data\": [" + string.Join(",", Enumerable.Range(1, 56).Select(i =>
+                    "{\"id\": \"fb" + i + "\", \"name\": \"Friend " + i + "\", \"picture\": {\"data\": {\"url\": \"http://127.0.0.1:1/" + i + ".png\"}}}")) + "]}");
+                string server = Path.Combine(r.Data, "gameserver.json");
+                File.WriteAllText(server, File.ReadAllText(server).Replace("\"*\": {", "\"Facebook1002\": {\"id\": 2, \"name\": \"Fabi\", " +
+                    "\"vars\": {\"uc\": {\"t\": \"array\", \"v\": [\"Fabi\", 1, 0, {\"t\": \"long\", \"v\": 1002}]}}}, \"*\": {"));
+            }))
+            {
+                Assert.True(run.WaitFor(() => run.Log.Contains(":CONN: TalsaVik status"), 30), run.Log);
+                run.Run("touch ButtonFbLogin");
+                Assert.True(run.WaitFor(() => Application.loadedLevelName == "PreLobbyScene", 30), run.Log);
+                Slots("Prefabs/Popups/PopupInviteFriends", "PanelFriends/VirtualListFriends", 6);
+                run.Run("wait 1");
+                GameServer.Push(OwnProfile.Replace("1001", "1002"));
+                run.Run("wait 1", "touch ButtonInviteFriends");
+                Assert.True(run.WaitFor(() => Labels("LabelName").Contains("Friend 6")), run.Log);
+                run.Run("touch ButtonRight", "wait 0.5");
+                Assert.Equal(Enumerable.Range(7, 6).Select(i => "Friend " + i), Labels("LabelName").OrderBy(l => l.Length).ThenBy(l => l));
+                run.Run("touch ButtonInvite");
+                Assert.True(run.WaitFor(() => FB.AppRequests.Count == 1 && Labels("LabelText").Length == 1), run.Log);
+                // The next batch waits for the success message, which a tap anywhere closes.
+                StandInEngine.QueueTouch(Vector2.zero, TouchPhase.Began);
+                StandInEngine.QueueTouch(Vector2.zero, TouchPhase.Ended);
+                Assert.True(run.WaitFor(() => FB.AppRequests.Count == 2 && Object.FindObjectOfType<PopupInviteFriends>() == null), run.Log);
+                Assert.Equal(new[] { 50, 6 }, FB.AppRequests.Select(a => a.Length));
+                Assert.Equal("fb56", FB.AppRequests[1].Last());
+            }
+        }
+        [Fact]
+        public void NewPlayerIsWelcomedAndCanPlayNow()
+        {
+            using (GameRun run = new GameRun(r => File.WriteAllText(Path.Combine(r.Data, "gameserver.json"),
+                File.ReadAllText(Path.Combine(r.Data, "gameserver.json")).Replace("\"valid\": true,", "\"valid\": true, \"new\": 1000,"))))
+            {
+                run.LogIn();
+                Assert.True(run.WaitFor(() => Object.FindObjectOfType<PopupWelcome>() != null), run.Log);
+                Assert.Contains("ext lobby.listUsers {}", GameServer.Log);
+                run.Run("wait 1", "touch ButtonPlayNow", "wait 1");
+                Assert.Contains(GameServer.Log, l => l.StartsWith("ext room.play {"));
+            }
+        }
+
+        [Fact]
+        public void MoreGamesListsTheBackendsOtherGames()
+        {
+            using (GameRun run = new GameRun())
+            {
+                run.LogIn();
+                run.Run("wait 1", "touch ButtonMoreGames");
+                Assert.True(run.WaitFor(() => Labels("LabelName").Contains("KEY_NOT_FOUND - popupmoregames.othergame")), run.Log);
+                Assert.Contains(Backend.Log, l => l.StartsWith("GET /home/game/otherGames?environment="));
             }
         }
     }
