@@ -698,9 +698,10 @@ public class PopupCreateGame : Popup
 	{
 		this.OpenPopup<PopupLoading>(p => p.SetText(Locales.GetInstance().Get("PopupLoading.creatingGame")), null, "PopupCreatingGame");
 
-		// A paid option counts only when its item exists, because a checked box whose item is
-		// missing would otherwise be sent. Rounds has no item and is taken from the box alone.
-		bool privateGame = privateGameItem != null && checkBoxPrivateGame.IsChecked();
+		// A paid option counts only when its item exists (private also when it is free), because a
+		// checked box whose item is missing would otherwise be sent. Rounds has no item and is taken
+		// from the box alone.
+		bool privateGame = (privateGameItem != null || gameClient.FreePrivateGame) && checkBoxPrivateGame.IsChecked();
 		bool roundsGame = checkBoxRoundsGame.IsChecked();
 		bool pairsGame = pairsGameItem != null && checkBoxPairsGame.IsChecked();
 		bool fastGame = fastGameItem != null && checkBoxFastGame.IsChecked();

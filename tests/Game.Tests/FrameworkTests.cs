@@ -207,5 +207,41 @@ namespace Game.Tests
                 Assert.Equal("fast", PlayerPrefs.GetString(PopupPlayNow.PLAYNOW_KEY, null));
             }
         }
+
+        static string ItemsReply(int id, string type)
+        {
+            return "{\"params\": {\"et\": \"" + type + "\", \"items\": [{\"id\": " + id + ", \"scope\": 1, \"costCoins\": 900, \"equipmentTypes\": {\"t\": \"string[]\", \"v\": [\"" + type + "\"]}}]}}";
+        }
+
+        [Fact]
+        public void FrameworkCreateGameBuysMissingOptionsAndInvitesFriends()
+        {
+            using (GameRun run = new GameRun(r =>
+            {
+                r.WriteData("gameserver.json", File.ReadAllText(Path.Combine(r.Data, "gameserver.json")).Replace("[\"Tester\", 1, 0,", "[12, {\"t\": \"long\", \"v\": 100000}, {\"t\": \"long\", \"v\": 0},").Replace("\"freePrivateGame\": false", "\"freePrivateGame\": true"));
+                r.WriteData("replies/store.itemsByEquipmentType.json", "[" + ItemsReply(502, "lobby.pair.game") + ", " + ItemsReply(503, "lobby.fast.game") + "]");
+                r.WriteData("replies/store.buy.json", "{\"params\": {\"id\": 503}}");
+            }))
+            {
+                run.Host.Scenes["PreLobbyScene"] = new[] { "TaldaRio.LobbyScene" };
+                run.LogIn();
+                // An online friend in a room, and one friend slot in the popup as the prefab holds it.
+                Servers.GameServer.Push("{\"cmd\": \"lobby.listfriends\", \"params\": {\"f\": [{\"id\": {\"t\": \"long\", \"v\": 2002}, \"f\": {\"t\": \"long\", \"v\": 77}, \"nickname\": \"Pal\", \"online\": true,"
+                    + " \"p\": {\"t\": \"long[]\", \"v\": [1, 2, 3]}, \"coinsl\": {\"t\": \"long\", \"v\": 100}, \"achievement\": 0, \"r\": {\"id\": 5}}]}}");
+                ((GameObject)Resources.Load("Prefabs/Popups/PopupCreateGame")).transform.FindChild("PanelRight/VirtualListFriends/Slot0");
+                run.Run("wait 2", "touch ButtonCreateGame", "wait 2");
+
+                // Pairs is owned (inventory), fast is not, private is free without an item.
+                string ask = Servers.GameServer.Log.Single(l => l.StartsWith("ext store.inventory") && l.Contains("lobby.pair.game"));
+                string c = System.Text.RegularExpressions.Regex.Match(ask, "\"c\":(-?\\d+)").Groups[1].Value;
+                Servers.GameServer.Push("{\"cmd\": \"store.inventory\", \"params\": {\"c\": " + c + ", \"inventory\": [{\"id\": {\"t\": \"long\", \"v\": 1}, \"item\": {\"id\": 502, \"equipmentTypes\": {\"t\": \"string[]\", \"v\": [\"lobby.pair.game\"]}}}]}}");
+                run.Run("wait 1", "touch ImagePrivateGame/CheckBox", "touch ImagePairsGame/CheckBox", "touch ImageFastGame/CheckBox", "touch CheckBoxJoin", "touch ButtonCreate", "wait 1");
+
+                Assert.StartsWith("ext store.buy {\"id\":503,", Servers.GameServer.Log.Single(l => l.StartsWith("ext store.buy")));
+                string room = Servers.GameServer.Log.Single(l => l.StartsWith("ext room.new"));
+                Assert.StartsWith("ext room.new {\"numUsers\":4,\"coinsl\":5000,\"private\":true,\"guest\":true,\"invitees\":[\"Pal\"]", room);
+                Assert.Contains("\"pairs\":true,\"fast\":true", room);
+            }
+        }
     }
 }

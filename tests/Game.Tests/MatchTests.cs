@@ -10,7 +10,7 @@ namespace Game.Tests
     {
         const long Me = 1001, Rival = 2002;
 
-        static string L(object v)
+        internal static string L(object v)
         {
             return "{\"t\": \"long\", \"v\": " + (v is string ? "\"" + v + "\"" : v) + "}";
         }
@@ -35,7 +35,7 @@ namespace Game.Tests
         }
 
         // The status of a 4x4 match of the player (seat 0) against Rival: selections as (x, y) pairs.
-        static string Status(int turn, int[] sels, int p1, int p2, int fromX, int fromY, int move, int state = 2, string gameData = null)
+        internal static string Status(int turn, int[] sels, int p1, int p2, int fromX, int fromY, int move, int state = 2, string gameData = null)
         {
             string selections = string.Join(", ", Enumerable.Range(0, sels.Length / 2).Select(i => "{\"x\": " + sels[2 * i] + ", \"y\": " + sels[2 * i + 1] + "}"));
             return "{\"playerTurn\": " + turn + ", \"player1\": " + L(Me) + ", \"player2\": " + L(Rival) + ", \"points1\": " + L(p1) +
@@ -43,7 +43,7 @@ namespace Game.Tests
                 ", \"fromY\": " + fromY + ", \"nextMove\": " + move + ", \"expires\": " + L("$now+60000") + ", \"gameData\": " + (gameData ?? GameData()) + "}";
         }
 
-        static readonly string Start = Status(0, new int[0], 0, 0, 1, 2, 1);
+        internal static readonly string Start = Status(0, new int[0], 0, 0, 1, 2, 1);
 
         // Top layer: 3 5 box oil / king 4 hidden 1 / 2 7 8 9 / 1 2 3 4; the layer below all 1.
         static string Room(bool fast, string status)
@@ -54,13 +54,13 @@ namespace Game.Tests
                 "}, \"numbiesPersistent\": {\"board\": [" + board + "], \"config\": " + Config + ", \"mode\": \"M1\"}, \"numbiesStatus\": " + status + ", \"step\": 3}}";
         }
 
-        static string RoomVars(string status)
+        internal static string RoomVars(string status)
         {
             return "{\"roomVars\": {\"numbiesStatus\": " + status + "}}";
         }
 
         // Logs in, then the game server joins the player to the match G1 (room.lobby goes back to the lobby).
-        static GameRun OpenMatch(string status, bool fast = false, Action<GameRun> prepare = null)
+        internal static GameRun OpenMatch(string status, bool fast = false, Action<GameRun> prepare = null)
         {
             GameRun run = new GameRun(r => { r.WriteData("replies/room.lobby.json", "{\"room\": \"Lobby\"}"); prepare?.Invoke(r); });
             run.LogIn();
@@ -73,7 +73,7 @@ namespace Game.Tests
             return run;
         }
 
-        static Action<GameRun> Replies(string cmd, params string[] replies)
+        internal static Action<GameRun> Replies(string cmd, params string[] replies)
         {
             return r => r.WriteData("replies/" + cmd + ".json", "[" + string.Join(", ", replies) + "]");
         }

@@ -110,7 +110,6 @@ namespace Game.Tests
                 Assert.True(run.WaitFor(() => Backend.Log.Any(l => l.StartsWith("GET /api/social/friends?"))), run.Log);
                 run.Run("wait 1");
                 GameServer.Push("{\"cmd\": \"friend.online\", \"params\": {\"idUser\": {\"t\": \"long\", \"v\": 2002}}}");
-                // The toast itself needs the ToastManager prefab (its pool), which no placeholder holds.
                 Assert.True(run.WaitFor(() => TaldaRio.GameClient.Instance.FriendsConnected != null && TaldaRio.GameClient.Instance.FriendsConnected.ContainsKey(2002)), run.Log);
                 Assert.Contains(Backend.Log, l => l.StartsWith("GET /api/social/friends/2002?"));
             }
@@ -276,6 +275,24 @@ namespace Game.Tests
                 run.Run("wait 1", "touch ButtonMoreGames");
                 Assert.True(run.WaitFor(() => Labels("LabelName").Contains("KEY_NOT_FOUND - popupmoregames.othergame")), run.Log);
                 Assert.Contains(Backend.Log, l => l.StartsWith("GET /home/game/otherGames?environment="));
+            }
+        }
+
+        [Fact]
+        public void WinOffersTheRatePopupInTheLobbyWhoseRateOpensTheStoreAndIsRemembered()
+        {
+            string last = MatchTests.Status(1, new[] { 3, 2 }, 9, 0, 3, 2, 2, 3);
+            string w = "{\"cmd\": \"w\", \"params\": {\"w\": {\"t\": \"int[]\", \"v\": [0]}, \"pl\": " + MatchTests.L(25) + ", \"cl\": " + MatchTests.L(190) + ", \"numbiesStatus\": " + last + "}}";
+            using (GameRun run = MatchTests.OpenMatch(MatchTests.Start, prepare: MatchTests.Replies("numbies.select", MatchTests.RoomVars(last), w)))
+            {
+                run.Run("touch NumbieWater");
+                Assert.True(run.WaitFor(() => run.Host.FindActive("PopupNumbiesEndGame/ButtonClose").Count > 0, 30), run.Log);
+                run.Run("wait 1", "touch PopupNumbiesEndGame/ButtonClose");
+                Assert.True(run.WaitFor(() => Object.FindObjectOfType<PopupRate>() != null, 30), run.Log);
+                run.Run("wait 1", "touch PopupRate/ButtonRate", "wait 1");
+                Assert.Contains(StandInEngine.OpenedUrls, u => u.StartsWith("market://details?id="));
+                Assert.Equal(TaldaRio.GameClient.Instance.GameVersion, PlayerPrefs.GetInt("popupRateShowed"));
+                Assert.Null(Object.FindObjectOfType<PopupRate>());
             }
         }
     }
