@@ -220,6 +220,14 @@ namespace Game.Tests
                 Assert.Single(Labels("LabelUses"));
             }
         }
+        // The game server's user for a Facebook login (Facebook id 1002).
+        static void FacebookUser(GameRun r)
+        {
+            string server = Path.Combine(r.Data, "gameserver.json");
+            File.WriteAllText(server, File.ReadAllText(server).Replace("\"*\": {", "\"Facebook1002\": {\"id\": 2, \"name\": \"Fabi\", " +
+                "\"vars\": {\"uc\": {\"t\": \"array\", \"v\": [\"Fabi\", 1, 0, {\"t\": \"long\", \"v\": 1002}]}}}, \"*\": {"));
+        }
+
         [Fact]
         public void FacebookFriendsInvitedInPagesAndBatchesThenPopupCloses()
         {
@@ -227,9 +235,7 @@ namespace Game.Tests
             {
                 r.WriteData("facebook/v2.0_me_invitable_friends.json", "{\"data\": [" + string.Join(",", Enumerable.Range(1, 56).Select(i =>
                     "{\"id\": \"fb" + i + "\", \"name\": \"Friend " + i + "\", \"picture\": {\"data\": {\"url\": \"http://127.0.0.1:1/" + i + ".png\"}}}")) + "]}");
-                string server = Path.Combine(r.Data, "gameserver.json");
-                File.WriteAllText(server, File.ReadAllText(server).Replace("\"*\": {", "\"Facebook1002\": {\"id\": 2, \"name\": \"Fabi\", " +
-                    "\"vars\": {\"uc\": {\"t\": \"array\", \"v\": [\"Fabi\", 1, 0, {\"t\": \"long\", \"v\": 1002}]}}}, \"*\": {"));
+                FacebookUser(r);
             }))
             {
                 Assert.True(run.WaitFor(() => run.Log.Contains(":CONN: TalsaVik status"), 30), run.Log);
@@ -252,6 +258,24 @@ namespace Game.Tests
                 Assert.Equal("fb56", FB.AppRequests[1].Last());
             }
         }
+        [Fact]
+        public void FrameworkLobbyChallengeOpensFriendsRankingWhoseRowSendsInvite()
+        {
+            using (GameRun run = new GameRun(FacebookUser))
+            {
+                run.Host.Scenes["PreLobbyScene"] = new[] { "TaldaRio.LobbyScene" };
+                Assert.True(run.WaitFor(() => run.Log.Contains(":CONN: TalsaVik status"), 30), run.Log);
+                run.Run("touch ButtonFbLogin");
+                Assert.True(run.WaitFor(() => Application.loadedLevelName == "PreLobbyScene", 30), run.Log);
+                // An online friend in a room that is not playing: its row offers the challenge.
+                GameServer.Push("{\"cmd\": \"lobby.listfriends\", \"params\": {\"f\": [{\"id\": {\"t\": \"long\", \"v\": 2002}, \"nickname\": \"Pal\", \"online\": true, " +
+                    "\"p\": {\"t\": \"long[]\", \"v\": [1, 2, 3]}, \"r\": {\"id\": 5}}]}}");
+                Slots("Prefabs/Popups/PopupRanking", "VirtualPlayersList", 3);
+                run.Run("wait 2", "touch ButtonChallenge", "wait 1", "touch RankingPlayerWidget/ButtonChallenge", "wait 1");
+                Assert.True(GameServer.Log.Contains("ext room.invite {\"invitees\":[\"Pal\"]}"), run.Log);
+            }
+        }
+
         [Fact]
         public void NewPlayerIsWelcomedAndCanPlayNow()
         {
