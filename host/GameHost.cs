@@ -31,6 +31,26 @@ namespace Host
             { "TutorialScene", new[] { "GameScene:NumbiesTutorialScene" } },
         };
 
+        // What the unwritten prefab files hold that the code only walks through or measures: placeholder name or
+        // path -> children made in it, "NAME:CLASS" or "NAME". A corner menu holds the option buttons that
+        // CornerMenu.RefreshOptionsButtons keeps by name (the scene's Has... flags hide the rest); a list holds as
+        // many slots as its code pages by (PopupRanking 3, PopupInviteFriends NUM_PLAYERS, the store 6).
+        static readonly string[] cornerMenuButtons = { "ButtonSettings:SettingsCornerButton", "ButtonBooster:BoostersButton",
+            "ButtonExitGame:ExitGameCornerButton", "ButtonInbox:InboxCornerMenuButton", "ButtonInviteFriends:InviteCornerButton" };
+        static readonly Dictionary<string, string[]> prefabTable = new Dictionary<string, string[]>
+        {
+            { "LeftCornerMenuTemplate", cornerMenuButtons },
+            { "RightCornerMenuTemplate", cornerMenuButtons },
+            { "VirtualBandsList", Slots(6) },
+            { "VirtualPlayersList", Slots(3) },
+            { "PanelFriends/VirtualListFriends", Slots(6) },
+        };
+
+        static string[] Slots(int count)
+        {
+            return Enumerable.Range(1, count).Select(i => "Slot" + i).ToArray();
+        }
+
         /// <summary>This run's scene table (a test may map a scene name to other root classes).</summary>
         public readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>(sceneTable);
 
@@ -77,6 +97,8 @@ namespace Host
             StandInEngine.SceneTable = LoadScene;
             StandInEngine.PlaceholderComponentAdded -= OnPlaceholderComponent;
             StandInEngine.PlaceholderComponentAdded += OnPlaceholderComponent;
+            StandInEngine.PlaceholderMade -= OnPlaceholderMade;
+            StandInEngine.PlaceholderMade += OnPlaceholderMade;
 
             Servers.StandInServers.Start(DataFolder);
             FB.Reset();
@@ -92,6 +114,7 @@ namespace Host
         public void Stop()
         {
             StandInEngine.PlaceholderComponentAdded -= OnPlaceholderComponent;
+            StandInEngine.PlaceholderMade -= OnPlaceholderMade;
             try
             {
                 Servers.StandInServers.Stop();
@@ -134,6 +157,26 @@ namespace Host
                 }
             }
             return true;
+        }
+
+        void OnPlaceholderMade(GameObject go)
+        {
+            if (go.name == "ChatRollButton")
+            {
+                // At the chat's right end: the chat's message boxes take their width from it.
+                go.renderer.bounds = new Bounds(new Vector3(Screen.width - 50, 0, 0), new Vector3(100, 100, 0));
+            }
+            foreach (KeyValuePair<string, string[]> pair in prefabTable.Where(p => Matches(go, p.Key)))
+            {
+                foreach (string entry in pair.Value)
+                {
+                    GameObject child = go.transform.Find(entry.Split(':')[0]).gameObject;
+                    if (entry.Contains(':'))
+                    {
+                        child.AddComponent(FindType(entry.Substring(entry.IndexOf(':') + 1)));
+                    }
+                }
+            }
         }
 
         Type FindType(string name)
@@ -222,6 +265,9 @@ namespace Host
                     case "touch":
                         Touch(rest);
                         break;
+                    case "tap":
+                        Tap();
+                        break;
                     case "type":
                         {
                             string[] parts = rest.Split(new[] { ' ' }, 2);
@@ -250,7 +296,7 @@ namespace Host
                         Quit = true;
                         break;
                     default:
-                        output.WriteLine("[Host] unknown command: " + verb + " (wait, touch, type, back, send, show, quit)");
+                        output.WriteLine("[Host] unknown command: " + verb + " (wait, touch, tap, type, back, send, show, quit)");
                         break;
                 }
             }
@@ -319,6 +365,14 @@ namespace Host
                 return;
             }
             output.WriteLine("[Host] no active button or widget named " + nameOrPath);
+        }
+
+        /// <summary>A touch of the screen where no widget is (its lower-left corner), as a player taps anywhere.</summary>
+        public void Tap()
+        {
+            StandInEngine.QueueTouch(Vector2.zero, TouchPhase.Began);
+            StandInEngine.QueueTouch(Vector2.zero, TouchPhase.Ended);
+            RunFrames(3);
         }
 
         static bool IsButton(Type t)

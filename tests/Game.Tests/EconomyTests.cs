@@ -23,16 +23,6 @@ namespace Game.Tests
             run.WriteData("backend/devicePayments.json", "{\"PLAYSTORE\": [\"coins1\", \"coins2\"], \"ITUNES\": []}");
         }
 
-        // The store prefab holds its band slots under VirtualBandsList.
-        static void BandSlots(GameObject go)
-        {
-            if (go.name == "VirtualBandsList")
-            {
-                new GameObject("Slot1").transform.SetParent(go.transform, false);
-                new GameObject("Slot2").transform.SetParent(go.transform, false);
-            }
-        }
-
         static string Shown(GameRun run)
         {
             int from = run.Log.Length;
@@ -71,38 +61,30 @@ namespace Game.Tests
         [Fact]
         public void StoreBandsAndPurchases()
         {
-            StandInEngine.PlaceholderMade += BandSlots;
-            try
+            using (GameRun run = OpenStore(StoreData))
             {
-                using (GameRun run = OpenStore(StoreData))
-                {
-                    // 12000 less 20% is 9600, rounded to 10000: 2,000 free.
-                    Assert.Contains("LabelFreeValue = + 2,000", Shown(run));
-                    string receipts = Path.Combine(run.Player, "pending_receipts.json");
+                // 12000 less 20% is 9600, rounded to 10000: 2,000 free.
+                Assert.Contains("LabelFreeValue = + 2,000", Shown(run));
+                string receipts = Path.Combine(run.Player, "pending_receipts.json");
 
-                    // Unpaid: the store shows the failure, no receipt kept, nothing sent for confirmation.
-                    run.Run("touch Slot2/StoreBandWidget/ButtonBuy", "wait 1");
-                    Assert.Contains("popuperror.purchasegenericfailed", Shown(run));
-                    Assert.False(File.Exists(receipts) && File.ReadAllText(receipts).Contains("coins1"));
-                    Assert.DoesNotContain(Backend.Log.ToArray(), l => l.Contains("/confirm/"));
+                // Unpaid: the store shows the failure, no receipt kept, nothing sent for confirmation.
+                run.Run("touch Slot2/StoreBandWidget/ButtonBuy", "wait 1");
+                Assert.Contains("popuperror.purchasegenericfailed", Shown(run));
+                Assert.False(File.Exists(receipts) && File.ReadAllText(receipts).Contains("coins1"));
+                Assert.DoesNotContain(Backend.Log.ToArray(), l => l.Contains("/confirm/"));
 
-                    // Paid by the test: kept, sent, not confirmed, so it stays pending.
-                    Unibiller.CompleteNextPurchaseForTest("{\"json\": \"{\\\"productId\\\": \\\"coins1\\\"}\", \"signature\": \"sig\"}");
-                    GameServer.Push(Packs);
-                    run.Run("wait 1", "touch Slot2/StoreBandWidget/ButtonBuy");
-                    Assert.True(run.WaitFor(() => Backend.Log.ToArray().Any(l => l.StartsWith("POST /api/payment/android/") && l.Contains("/confirm/1001"))), run.Log);
-                    run.Run("wait 1");
-                    Assert.Contains("coins1", File.ReadAllText(receipts));
+                // Paid by the test: kept, sent, not confirmed, so it stays pending.
+                Unibiller.CompleteNextPurchaseForTest("{\"json\": \"{\\\"productId\\\": \\\"coins1\\\"}\", \"signature\": \"sig\"}");
+                GameServer.Push(Packs);
+                run.Run("wait 1", "touch Slot2/StoreBandWidget/ButtonBuy");
+                Assert.True(run.WaitFor(() => Backend.Log.ToArray().Any(l => l.StartsWith("POST /api/payment/android/") && l.Contains("/confirm/1001"))), run.Log);
+                run.Run("wait 1");
+                Assert.Contains("coins1", File.ReadAllText(receipts));
 
-                    // The pending receipt blocks a second purchase of the same item.
-                    GameServer.Push(Packs);
-                    run.Run("wait 1", "touch Slot2/StoreBandWidget/ButtonBuy", "wait 1");
-                    Assert.Contains("purchasependingreceiptforitem", Shown(run).ToLowerInvariant());
-                }
-            }
-            finally
-            {
-                StandInEngine.PlaceholderMade -= BandSlots;
+                // The pending receipt blocks a second purchase of the same item.
+                GameServer.Push(Packs);
+                run.Run("wait 1", "touch Slot2/StoreBandWidget/ButtonBuy", "wait 1");
+                Assert.Contains("purchasependingreceiptforitem", Shown(run).ToLowerInvariant());
             }
         }
 
@@ -168,8 +150,7 @@ namespace Game.Tests
             using (GameRun run = new GameRun(r => r.WriteData("replies/store.buy.json", "{\"params\": {\"error\": true, \"idMessage\": 2}}")))
             {
                 run.LogIn();
-                // As the corner menu's BoostersButton opens it.
-                GameController.GetCurrentScene().OpenPopup<PopupPowerUps>(p => p.Init());
+                run.Run("touch RightCornerMenuTemplate", "wait 1", "touch ButtonBooster");
                 Assert.True(run.WaitFor(() => GameServer.Log.Count(l => l.StartsWith("ext store.itemsByEquipmentType")) == 2), run.Log);
                 // An empty reply first: the popup waits for the other one.
                 GameServer.Push("{\"cmd\": \"store.itemsByEquipmentType\", \"params\": {\"zone\": \"exp\", \"items\": []}}");

@@ -55,9 +55,8 @@ namespace Game.Tests
                 AudioSource music = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.isPlaying);
                 Assert.Equal("background", music.clip.name);
 
-                // The corner menu's settings button, as the prefab holds it.
-                new GameObject("ButtonSettings").AddComponent<SettingsCornerButton>();
-                run.Run("touch ButtonSettings", "touch CheckBoxMusic", "touch CheckBoxSound", "wait 1.5");
+                run.LogIn();
+                run.Run("touch RightCornerMenuTemplate", "wait 1", "touch ButtonSettings", "touch CheckBoxMusic", "touch CheckBoxSound", "wait 1.5");
 
                 Assert.Equal(0, PlayerPrefs.GetInt("musicEnabled", 1));
                 Assert.Equal(0, PlayerPrefs.GetInt("sfxEnabled", 1));

@@ -146,8 +146,7 @@ namespace Game.Tests
             using (GameRun run = new GameRun())
             {
                 run.LogIn();
-                GameController.Instance.CurrentScene.OpenPopup<PopupConfiguration>(p => p.Init());
-                run.Run("wait 0.5", "touch ButtonLogout");
+                run.Run("touch RightCornerMenuTemplate", "wait 1", "touch ButtonSettings", "wait 0.5", "touch ButtonLogout");
                 Assert.True(run.WaitFor(() => Application.loadedLevelName == "LoginScene" && run.Log.Contains(":CONN: TalsaVik logout ok"), 20), run.Log);
                 Assert.Contains(GameServer.Log, l => l == "logout");
                 Assert.True(Sent("/api/platform/logout"));

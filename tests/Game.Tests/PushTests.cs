@@ -71,7 +71,10 @@ namespace Game.Tests
                 string shown = Shown(run);
                 Assert.Contains("label: PopupSystem/LabelText = Shown at once", shown);
 
-                run.Run("touch PopupSystem/ButtonBuy", "wait 1", "send NumbiesPreLobbyScene OpenInbox", "wait 1");
+                // The inbox's corner button counts the unread ones on the menu's badge.
+                run.Run("touch PopupSystem/ButtonBuy", "wait 1");
+                Assert.Contains("LeftCornerMenuTemplate(Clone)/NotifyIconTemplate(Clone)/LabelCount = 2", Shown(run));
+                run.Run("touch LeftCornerMenuTemplate", "wait 1", "touch ButtonInbox", "wait 1");
                 shown = Shown(run);
                 Assert.Contains("PopupInbox/LabelMessages = 2 / 2", shown);
                 Assert.Contains("WidgetAchievementBar0/LabelMessage = Hello", shown);

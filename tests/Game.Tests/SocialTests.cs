@@ -16,16 +16,6 @@ namespace Game.Tests
             return Object.FindObjectsOfType<tk2dTextMesh>().Where(l => l.gameObject.activeInHierarchy && l.gameObject.name == name).Select(l => l.text).ToArray();
         }
 
-        // The prefab's page slots (the unwritten prefab holds them): children of a list placeholder.
-        static void Slots(string prefab, string list, int count)
-        {
-            GameObject go = (GameObject)Resources.Load(prefab);
-            for (int i = 0; i < count; i++)
-            {
-                go.transform.Find(list + "/Slot" + i);
-            }
-        }
-
         const string OwnProfile = "{\"cmd\": \"lobby.profile\", \"params\": {\"id\": {\"t\": \"long\", \"v\": 1001}, \"n\": \"Tester\", " +
             "\"p\": {\"t\": \"long[]\", \"v\": [1500, 7]}, \"c\": {\"t\": \"long\", \"v\": 2500}, \"a\": {\"t\": \"int[]\", \"v\": [1, 3]}, " +
             "\"g\": {\"t\": \"int[]\", \"v\": [20, 5]}, \"wg\": {\"t\": \"int[]\", \"v\": [4, 1]}}}";
@@ -43,18 +33,12 @@ namespace Game.Tests
                 "[\"\", \"" + sender + "\", 0, 0, 0, 0, {\"t\": \"long\", \"v\": " + id + "}], []]}}";
         }
 
-        static GameObject Active(string name)
-        {
-            return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).First(g => g.activeInHierarchy && g.name == name);
-        }
-
         [Fact]
         public void RankingFromServerShowsRowsWithWeekAndTotalPoints()
         {
             using (GameRun run = new GameRun())
             {
                 run.LogIn();
-                Slots("Prefabs/Popups/PopupRanking", "VirtualPlayersList", 3);
                 GameServer.Push("{\"cmd\": \"ranking.ranking\", \"params\": {\"rt\": {\"t\": \"array\", \"v\": [" +
                     "{\"t\": \"array\", \"v\": [{\"t\": \"long\", \"v\": 5}, \"Ann\", 0, 120, 3, {\"t\": \"long\", \"v\": 900}, {\"t\": \"long\", \"v\": 2001}]}]}}}");
                 Assert.True(run.WaitFor(() => Labels("LabelName").Contains("Ann")), run.Log);
@@ -141,10 +125,10 @@ namespace Game.Tests
             {
                 run.LogIn();
                 run.Run("wait 1");
-                // The unwritten prefab puts the roll button at the chat's right end (room for the message boxes).
-                Active("ChatRollButton").renderer.bounds = new Bounds(new Vector3(900, 0, 0), new Vector3(100, 100, 0));
                 run.Run("touch ChatRollButton", "wait 1", "touch ChatInputField", "type ChatInputField hello");
                 Assert.True(run.WaitFor(() => Labels("ChatMessageLabel").Contains("hi Tester")), run.Log);
+                run.Run("wait 1");
+                Assert.Single(Labels("ChatMessageLabel"), "hi Tester");
                 Assert.Contains("ext lobby.message {\"m\":\"hello\",\"l\":\"en\"}", GameServer.Log);
                 Assert.DoesNotContain("hola", Labels("ChatMessageLabel"));
                 WidgetChat chat = Object.FindObjectOfType<WidgetChat>();
@@ -228,21 +212,40 @@ namespace Game.Tests
                 "\"vars\": {\"uc\": {\"t\": \"array\", \"v\": [\"Fabi\", 1, 0, {\"t\": \"long\", \"v\": 1002}]}}}, \"*\": {"));
         }
 
+        // A Facebook player with that many invitable friends, logged in.
+        static GameRun FacebookFriends(int count)
+        {
+            GameRun run = new GameRun(r =>
+            {
+                r.WriteData("facebook/v2.0_me_invitable_friends.json", "{\"data\": [" + string.Join(",", Enumerable.Range(1, count).Select(i =>
+                    "{\"id\": \"fb" + i + "\", \"name\": \"Friend " + i + "\", \"picture\": {\"data\": {\"url\": \"http://127.0.0.1:1/" + i + ".png\"}}}")) + "]}");
+                FacebookUser(r);
+            });
+            Assert.True(run.WaitFor(() => run.Log.Contains(":CONN: TalsaVik status"), 30), run.Log);
+            run.Run("touch ButtonFbLogin");
+            Assert.True(run.WaitFor(() => Application.loadedLevelName == "PreLobbyScene", 30), run.Log);
+            run.Run("wait 1");
+            return run;
+        }
+
+        [Fact]
+        public void CornerMenuInviteSendsOnlyTheFriendsLeftSelected()
+        {
+            using (GameRun run = FacebookFriends(8))
+            {
+                run.Run("touch LeftCornerMenuTemplate", "wait 1", "touch ButtonInviteFriends");
+                Assert.True(run.WaitFor(() => Labels("LabelName").Contains("Friend 6")), run.Log);
+                run.Run("touch CheckBoxSelectAll", "touch Slot2/InviteFriendsFriendWidget", "touch ButtonInvite");
+                Assert.True(run.WaitFor(() => FB.AppRequests.Count == 1), run.Log);
+                Assert.Equal(new[] { "fb2" }, FB.AppRequests[0]);
+            }
+        }
+
         [Fact]
         public void FacebookFriendsInvitedInPagesAndBatchesThenPopupCloses()
         {
-            using (GameRun run = new GameRun(r =>
+            using (GameRun run = FacebookFriends(56))
             {
-                r.WriteData("facebook/v2.0_me_invitable_friends.json", "{\"data\": [" + string.Join(",", Enumerable.Range(1, 56).Select(i =>
-                    "{\"id\": \"fb" + i + "\", \"name\": \"Friend " + i + "\", \"picture\": {\"data\": {\"url\": \"http://127.0.0.1:1/" + i + ".png\"}}}")) + "]}");
-                FacebookUser(r);
-            }))
-            {
-                Assert.True(run.WaitFor(() => run.Log.Contains(":CONN: TalsaVik status"), 30), run.Log);
-                run.Run("touch ButtonFbLogin");
-                Assert.True(run.WaitFor(() => Application.loadedLevelName == "PreLobbyScene", 30), run.Log);
-                Slots("Prefabs/Popups/PopupInviteFriends", "PanelFriends/VirtualListFriends", 6);
-                run.Run("wait 1");
                 GameServer.Push(OwnProfile.Replace("1001", "1002"));
                 run.Run("wait 1", "touch ButtonInviteFriends");
                 Assert.True(run.WaitFor(() => Labels("LabelName").Contains("Friend 6")), run.Log);
@@ -251,8 +254,7 @@ namespace Game.Tests
                 run.Run("touch ButtonInvite");
                 Assert.True(run.WaitFor(() => FB.AppRequests.Count == 1 && Labels("LabelText").Length == 1), run.Log);
                 // The next batch waits for the success message, which a tap anywhere closes.
-                StandInEngine.QueueTouch(Vector2.zero, TouchPhase.Began);
-                StandInEngine.QueueTouch(Vector2.zero, TouchPhase.Ended);
+                run.Run("tap");
                 Assert.True(run.WaitFor(() => FB.AppRequests.Count == 2 && Object.FindObjectOfType<PopupInviteFriends>() == null), run.Log);
                 Assert.Equal(new[] { 50, 6 }, FB.AppRequests.Select(a => a.Length));
                 Assert.Equal("fb56", FB.AppRequests[1].Last());
@@ -270,7 +272,6 @@ namespace Game.Tests
                 // An online friend in a room that is not playing: its row offers the challenge.
                 GameServer.Push("{\"cmd\": \"lobby.listfriends\", \"params\": {\"f\": [{\"id\": {\"t\": \"long\", \"v\": 2002}, \"nickname\": \"Pal\", \"online\": true, " +
                     "\"p\": {\"t\": \"long[]\", \"v\": [1, 2, 3]}, \"r\": {\"id\": 5}}]}}");
-                Slots("Prefabs/Popups/PopupRanking", "VirtualPlayersList", 3);
                 run.Run("wait 2", "touch ButtonChallenge", "wait 1", "touch RankingPlayerWidget/ButtonChallenge", "wait 1");
                 Assert.True(GameServer.Log.Contains("ext room.invite {\"invitees\":[\"Pal\"]}"), run.Log);
             }
