@@ -34,16 +34,23 @@ namespace Host
         // What the unwritten prefab files hold that the code only walks through or measures: placeholder name or
         // path -> children made in it, "NAME:CLASS" or "NAME". A corner menu holds the option buttons that
         // CornerMenu.RefreshOptionsButtons keeps by name (the scene's Has... flags hide the rest); a list holds as
-        // many slots as its code pages by (PopupRanking 3, PopupInviteFriends NUM_PLAYERS, the store 6).
+        // many slots as its code pages by (PopupRanking 3, PopupInviteFriends NUM_PLAYERS, the store 6). No flag hides
+        // the friends button, so only the social menu holds it; the rival chooser holds its view buttons' group
+        // (woken before the buttons, which read it) and the places they slide between.
         static readonly string[] cornerMenuButtons = { "ButtonSettings:SettingsCornerButton", "ButtonBooster:BoostersButton",
-            "ButtonExitGame:ExitGameCornerButton", "ButtonInbox:InboxCornerMenuButton", "ButtonInviteFriends:InviteCornerButton" };
+            "ButtonExitGame:ExitGameCornerButton", "ButtonInbox:InboxCornerMenuButton", "ButtonInviteFriends:InviteCornerButton",
+            "ButtonChat:ChatNotificationButton", "ButtonManualAbsent:ManualAbsentCornerButton" };
         static readonly Dictionary<string, string[]> prefabTable = new Dictionary<string, string[]>
         {
-            { "LeftCornerMenuTemplate", cornerMenuButtons },
+            { "LeftCornerMenuTemplate", cornerMenuButtons.Append("ButtonFriends:FriendsCornerMenu").ToArray() },
             { "RightCornerMenuTemplate", cornerMenuButtons },
             { "VirtualBandsList", Slots(6) },
             { "VirtualPlayersList", Slots(3) },
             { "PanelFriends/VirtualListFriends", Slots(6) },
+            { "PopupNumbiesChooseRival", new[] { "NumbiesChooseRivalButtonGroup:NumbiesChooseRivalButtonGroup",
+                "CenterPlaceholder", "LeftPlaceholder", "RightPlaceholder" } },
+            { "PopupNumbiesChooseRival/NumbiesChooseRivalButtonGroup", new[] { "SpriteAll:NumbiesChooseRivalButtonWidget",
+                "SpriteFriends:NumbiesChooseRivalButtonWidget", "SpriteRivals:NumbiesChooseRivalButtonWidget" } },
         };
 
         static string[] Slots(int count)
@@ -165,6 +172,11 @@ namespace Host
             {
                 // At the chat's right end: the chat's message boxes take their width from it.
                 go.renderer.bounds = new Bounds(new Vector3(Screen.width - 50, 0, 0), new Vector3(100, 100, 0));
+            }
+            if (go.name == "LeftPlaceholder" || go.name == "RightPlaceholder")
+            {
+                // The rival chooser's places, left and right of its CenterPlaceholder.
+                go.transform.localPosition = new Vector3(go.name == "LeftPlaceholder" ? -200 : 200, 0, 0);
             }
             foreach (KeyValuePair<string, string[]> pair in prefabTable.Where(p => Matches(go, p.Key)))
             {

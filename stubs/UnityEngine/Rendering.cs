@@ -83,8 +83,15 @@ namespace UnityEngine
         public int sortingLayerID;
         public Material sharedMaterial;
         public Material[] sharedMaterials = new Material[0];
-        public Bounds bounds;
         public bool isVisible = true;
+        Bounds? boundsSet;
+
+        // In world space: where nothing set them, an empty box where the object stands.
+        public Bounds bounds
+        {
+            get { return boundsSet ?? new Bounds(transform.position, Vector3.zero); }
+            set { boundsSet = value; }
+        }
 
         public Material material
         {

@@ -154,7 +154,7 @@ namespace Game.Tests
                 Enter(run, "WorldWind");
                 run.Run("wait 1", "touch ButtonCreateGame", "wait 1");
                 Assert.Equal(new[] { "From level 21" }, Texts(run, "PopupNumbiesCreateGame/LabelMinLevel"));
-                run.Run("touch ButtonChooseRival", "send PopupNumbiesChooseRival ShowAll", "wait 1", "send PopupNumbiesChooseRival HideFriendsAndShowRivals");
+                run.Run("touch ButtonChooseRival", "wait 1", "touch SpriteRivals");
                 Assert.Equal(new[] { "Suggested" }, Texts(run, "NumbiesRivalBox/LabelName"));
                 run.Run("touch ButtonInvite");
                 Sent(run, "ext room.invite {\"invitees\":[\"Suggested\"]}");

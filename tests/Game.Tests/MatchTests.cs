@@ -121,6 +121,21 @@ namespace Game.Tests
                 Assert.True(run.WaitFor(() => LineOn(run).SequenceEqual(Row(2))), "the line of (1, 2) across");
                 Assert.Empty(run.Host.FindActive("Player1/SleepPlayer"));
                 Assert.Single(run.Host.FindActive("Player2/SleepPlayer"));
+                run.Run("touch LeftCornerMenuTemplate", "wait 1", "touch ButtonChat", "wait 1");
+                Assert.True(UnityEngine.Object.FindObjectOfType<WidgetChat>().IsChatUnrolled);
+            }
+        }
+
+        [Fact]
+        public void ManualAbsentButtonStepsAwayAndReadyComesBack()
+        {
+            using (GameRun run = OpenMatch(Start))
+            {
+                run.Run("touch RightCornerMenuTemplate", "wait 1", "touch ButtonManualAbsent", "wait 1");
+                Sent(run, "ext game.manualAbsent {\"manualAbsent\":true}");
+                run.Run("touch PopupManualAbsent/ButtonReady", "wait 1");
+                Sent(run, "ext game.manualAbsent {\"manualAbsent\":false}");
+                Assert.Empty(run.Host.FindActive("PopupManualAbsent"));
             }
         }
 

@@ -99,6 +99,23 @@ namespace Game.Tests
             }
         }
         [Fact]
+        public void FriendsButtonShowsTheBackendFriendsAsBarsAndATapClosesThePanel()
+        {
+            using (GameRun run = new GameRun(r => r.WriteData("backend/social/friends.json", "{\"friends\": [" +
+                Friend2002.Replace("\"Bea\"", "\"Bea\", \"realName\": \"Bea Smith\"") + "]}")))
+            {
+                run.LogIn();
+                Assert.True(run.WaitFor(() => Backend.Log.Any(l => l.StartsWith("GET /api/social/friends?"))), run.Log);
+                run.Run("wait 1", "touch LeftCornerMenuTemplate", "wait 1", "touch ButtonFriends", "wait 1");
+                Assert.Equal(new[] { "Bea Smith" }, Labels("LabelRealName"));
+                WidgetFriendList panel = Object.FindObjectOfType<WidgetFriendList>();
+                Assert.True(panel.CheckInputs());
+                run.Run("tap", "wait 1");
+                Assert.False(panel.CheckInputs());
+            }
+        }
+
+        [Fact]
         public void AchievementsOfProfileShowBarsByCategoryAndNewOneToasts()
         {
             using (GameRun run = new GameRun(r => r.WriteData("replies/lobby.achievedAchievements.json", "{\"params\": {\"a\": [" +
