@@ -45,6 +45,7 @@ public class Avatar : Button
         }
         else
         {
+            this.talsavikId = 0;
             DestroyPic();
         }
     }
@@ -96,7 +97,8 @@ public class Avatar : Button
             if (AlreadyDead)
                 return null;
 
-            DestroyPic();
+            if (talsavikId == this.talsavikId)
+                DestroyPic();
 
 
             Texture2D tex = null;
