@@ -224,7 +224,7 @@ public class CustomShader : MonoBehaviour
             
             switch(Type) {
                 case ParamType.Buffer:
-                return _Buffer.Equals(p._Buffer);
+                return ReferenceEquals(_Buffer, p._Buffer);
                 case ParamType.Color:
                 return _Color.Equals(p._Color);
                 case ParamType.Float:
@@ -234,7 +234,7 @@ public class CustomShader : MonoBehaviour
                 case ParamType.Matrix:
                 return _Matrix.Equals(p._Matrix);
                 case ParamType.Texture:
-                return _Texture.Equals(p._Texture);
+                return _Texture == p._Texture;
                 case ParamType.TextureOffset:
                 return _TextureOffset.Equals(p._TextureOffset);
                 case ParamType.TextureScale:
