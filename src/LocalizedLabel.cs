@@ -67,7 +67,7 @@ public class LocalizedLabel : MonoBehaviour
     void OnLocalesUpdated(string localeCode)
     {
         this.localeCode = localeCode;
-        UpdateLocale(LocaleKey);
+        UpdateLocale(string.IsNullOrEmpty(subKey) ? LocaleKey : subKey);
     }
 
     /// <summary>
