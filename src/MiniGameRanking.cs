@@ -345,17 +345,35 @@ public class MiniGameRanking : Node
     /// </summary>
     public void UpdatePlayerBoxesData(WidgetSmallPlayerBox playerBox, int pos)
     {
-        if (pos >= players.Count)
+        if (pairsGame && pos >= players.Count)
             return;
 
         if (playerBox.UserVars.TalsavikId == 0)
             return;
 
+        if (!pairsGame)
+        {
+            // Solo list is collapsed: insert after the listed players seated before pos.
+            if (players.Exists(p => p.UserVars.TalsavikId == playerBox.UserVars.TalsavikId))
+                return;
+
+            var index = 0;
+            for (var k = 0; k < pos && k < playerBoxes.Count; k++)
+            {
+                var seatId = playerBoxes[k].GetComponent<WidgetSmallPlayerBox>().UserVars.TalsavikId;
+                if (seatId != 0 && players.Exists(p => p.UserVars.TalsavikId == seatId))
+                    index++;
+            }
+
+            var newPlayer = CreatePlayerFromUserVars(playerBox.UserVars, pos);
+            players.Insert(Math.Min(index, players.Count), newPlayer);
+            AddBand(newPlayer);
+            return;
+        }
+
         players[pos] = CreatePlayerFromUserVars(playerBox.UserVars, pos);
 
-        if (!pairsGame)
-            AddBand(players[pos]);
-        else if(NumValidPlayers() == 4)
+        if(NumValidPlayers() == 4)
         {
             ClearPairRankings();
 
