@@ -92,7 +92,7 @@ public class PopupEndGame : PopupEndGameBase
     }
 
     /// <summary>
-    /// Same as the other Init, but players are always sorted by points descending, and pair results
+    /// Same as the other Init, but individual players are sorted by points descending, and pair results
     /// are ordered by inverseSort.
     /// </summary>
     public void Init(bool imWinner, long winnerId, int points, List<GameObject> playerBoxes, int[] finalPoints,
@@ -106,8 +106,8 @@ public class PopupEndGame : PopupEndGameBase
         this.finalPoints = finalPoints;
 
         InitBackground(imWinner, winnerId, points, bet, bag, GetNumPlayers(playerBoxes), pairs);
-        // This overload sorts descending whatever the sort flag says, so in pair games the seat
-        // order is lost before the pairs are built.
+        // Individual games sort by points descending; pair games keep seat order so that
+        // GetOrderedPairPlayerList can pair seats.
         players = SetPlayers(playerBoxes, finalPoints, inverseSort, !pairs);
 
         if (pairs)
@@ -288,7 +288,8 @@ public class PopupEndGame : PopupEndGameBase
         // duplicates.
         players = SetPlayers(playerBoxes, finalPoints, false);
 
-        players.Sort(delegate(PlayerPoints x, PlayerPoints y) { return y.FinalPoints.CompareTo(x.FinalPoints); });
+        if (sort)
+            players.Sort(delegate(PlayerPoints x, PlayerPoints y) { return y.FinalPoints.CompareTo(x.FinalPoints); });
 
         return players;
     }
