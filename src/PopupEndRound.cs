@@ -62,7 +62,7 @@ public class PopupEndRound : Popup
     {
         this.GetChildLabel("LabelNumRounds").text = numRound.ToString(CultureInfo.InvariantCulture);
 
-        // This overload always sorts highest first. inverseSort and sort are not read by the
+        // This overload sorts highest first, except for pairs. inverseSort is not read by the
         // callee.
         List<PlayerPoints> players = this.SetPlayers(playerBoxes, finalPointsPerRound, finalPoints, inverseSort, !pairs);
         this.transform.FindChild(pairs ? "Normal" : "Pair").gameObject.SetActive(false);
@@ -198,8 +198,11 @@ public class PopupEndRound : Popup
     public List<PlayerPoints> SetPlayers(List<GameObject> playerBoxes, Sfs2X.Entities.Data.ISFSArray finalPointsPerRound, int[] finalPoints, bool inverseSort, bool sort)
     {
         List<PlayerPoints> players = this.SetPlayers(playerBoxes, finalPointsPerRound, finalPoints, false);
-        // The list is re-sorted descending, so the highest final points come first.
-        players.Sort((x, y) => y.FinalPoints.CompareTo(x.FinalPoints));
+        // When sort is set, the list is re-sorted descending, so the highest final points come first.
+        if (sort)
+        {
+            players.Sort((x, y) => y.FinalPoints.CompareTo(x.FinalPoints));
+        }
         return players;
     }
 
