@@ -45,7 +45,7 @@ public class PopupNumbiesPoints : Popup
 			Close();
 		});
 		
-		NodeActionSequence sequence1Seq = new NodeActionSequence(labelPopp, sysnScaleMove, playSound, spawnDestroy);
+		NodeActionSequence sequence1Seq = new NodeActionSequence(labelPopp, delay1, sysnScaleMove, playSound, spawnDestroy);
 		
 		labelNode.RunAction(sequence1Seq);
 	}
