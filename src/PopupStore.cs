@@ -144,7 +144,7 @@ public class PopupStore : Popup
         else if (storeType == 1)
         {
             // Credit stores never show Fortumo, even when it was enabled in OnAwake.
-            ButtonBuyFortumo.gameObject.SetActive(false);
+            if (ButtonBuyFortumo) ButtonBuyFortumo.gameObject.SetActive(false);
             GetChildLabel("LabelTitle").text = Locales.GetInstance().Get("PopupStore.title2");
             GetChildLabel("LabelActualBalanceValue").text = gameClient.Player.UserVariables.Credits.ToStringLocale();
             GetChildSprite("SpriteActualBalanceIcon").SetSprite("creditos");
