@@ -17,6 +17,7 @@ namespace TaldaRio
 		private readonly string adBank;
 		private InterstitialAd currentInterstitial = null;
 		private BannerView currentBanner = null;
+		private BannerView shownBanner = null;
 		
 		private OnAdProviderReadyDelegate onProviderReady;
 		
@@ -169,6 +170,10 @@ namespace TaldaRio
 						banner = null;
 					}
 					if (banner != null) {
+						if (shownBanner != null && shownBanner != banner) {
+							shownBanner.Destroy();
+						}
+						shownBanner = banner;
 						banner.Show();
 					}
 					callback(banner != null);
