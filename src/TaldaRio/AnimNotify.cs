@@ -99,7 +99,7 @@ namespace TaldaRio
 
 		/// <summary>
 		/// Counts every match. Example: threshold 3 is true on the 3rd, 6th and later matches; a
-		/// threshold of 0 throws a divide-by-zero.
+		/// threshold of 0 or less is disabled, so every match triggers.
 		/// </summary>
 		public bool CanTriggerNotify(string notifyName)
 		{
@@ -107,7 +107,7 @@ namespace TaldaRio
 			if (canTrigger)
 			{
 				triggerCount++;
-				if (BaseShoutData.TriggerThreshold >= 0)
+				if (BaseShoutData.TriggerThreshold > 0)
 				{
 					return triggerCount % BaseShoutData.TriggerThreshold == 0;
 				}
