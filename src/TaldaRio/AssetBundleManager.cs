@@ -381,6 +381,12 @@ namespace TaldaRio
                 // time. Any caller that gets here waits a frame and tries again until the flag is
                 // clear.
                 while (loadingBundle) { yield return null; }
+                if (HasAssetBundle(bundleName))
+                {
+                    if (onFinished != null)
+                        onFinished(true);
+                    yield break;
+                }
                 // The flag has to be set before the first yield below. Otherwise a second
                 // coroutine could pass the wait in the same frame.
                 loadingBundle = true;
@@ -407,9 +413,9 @@ namespace TaldaRio
                     if (result)
                     {
                         request.assetBundle.name = bundleName;
-                        // Add throws on a duplicate key. The HasAssetBundle check was made before
+                        // Add throws on a duplicate key. The HasAssetBundle check is repeated after
                         // the wait, so another coroutine loading the same name during that wait
-                        // would collide here.
+                        // does not collide here.
                         assetBundlesList.Add(bundleName, request.assetBundle);
                     }
 
@@ -494,9 +500,15 @@ namespace TaldaRio
 
                 Debug.Log(string.Format(":BUNDLES: Downloading {0} v.{1}", url, version));
 
-                // The wait starts only after the cached check, so two requests for the same bundle
-                // can both start a download.
+                // The wait starts only after the cached check, so the check is repeated once the
+                // wait ends.
                 while (loadingBundle) { yield return null; }
+                if (HasAssetBundle(bundle))
+                {
+                    if (onFinished != null)
+                        onFinished(true);
+                    yield break;
+                }
                 loadingBundle = true;
 
                 www = HTTPClient.Instance.DownloadAssetBundle(url, version, null, assetBundle =>
@@ -505,8 +517,7 @@ namespace TaldaRio
                     Debug.Log(string.Format(":BUNDLES: Bundle downloaded {0}", bundleName));
 
                     assetBundle.name = bundleName;
-                    // As with file loads, Add throws if the same name was registered while this
-                    // coroutine was waiting.
+                    // As with file loads, Add throws if the same name is already registered.
                     assetBundlesList.Add(bundleName, assetBundle);
 
                     if (onFinished != null)
