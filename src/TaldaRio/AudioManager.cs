@@ -49,7 +49,8 @@ namespace TaldaRio
                     {
                         // Fades to the remembered background volume, not the default, so
                         // re-enabling restores the level last set by PlayBackgroundMusic.
-                        PlayFade(bgSource, bgSource.volume, value ? backgroundVolume : 0f, 1f, false, false);
+                        if (PlayFade(bgSource, bgSource.volume, value ? backgroundVolume : 0f, 1f, false, false) == null)
+                            bgSource.volume = value ? backgroundVolume : 0f;
                     }
                 }
             }
@@ -359,14 +360,19 @@ namespace TaldaRio
                     if (IsMusicEnabled())
                     {
                         //Play
-                        PlayFade(newSource, currentVolumeWithFading, newVolume, 1f, false);
+                        if (PlayFade(newSource, currentVolumeWithFading, newVolume, 1f, false) == null)
+                        {
+                            newSource.volume = newVolume;
+                            newSource.Play();
+                        }
 
                         //If old audio needs to be fade out, do so
                         if (oldSource)
                         {
                             if (oldSource.clip)
                             {
-                                PlayFade(oldSource, currentVolumeWithFading, 0f, 0.25f, true, true);
+                                if (PlayFade(oldSource, currentVolumeWithFading, 0f, 0.25f, true, true) == null)
+                                    Utils.Destroy(oldSource);
                             }
                             else
                             {
@@ -380,6 +386,9 @@ namespace TaldaRio
                         //Only update volume
                         newSource.volume = 0f;
                         newSource.Play();
+
+                        if (oldSource)
+                            Utils.Destroy(oldSource);
                     }
 
                     // State is only committed when the new source has a clip; a failed load keeps
@@ -408,7 +417,8 @@ namespace TaldaRio
                 {
                     if (bgSource)
                     {
-                        PlayFade(bgSource, bgSource.volume, 0f, 0.25f, true);
+                        if (PlayFade(bgSource, bgSource.volume, 0f, 0.25f, true) == null)
+                            bgSource.Stop();
                         backgroundVolume = 0f;
                     }
                 }
@@ -426,7 +436,7 @@ namespace TaldaRio
                 return null;
 
             var source = LoadSound(key);
-            PlaySound(source);
+            PlaySound(source, volume, destroy);
             return source;
         }
 
