@@ -79,7 +79,7 @@ namespace TaldaRio
             // do not.
             source.loop = !isSfx;
             source.volume = currentVolume;
-            Play();
+            Play(currentVolume);
         }
 
         public void Mute()
