@@ -127,9 +127,9 @@ namespace TaldaRio
             first = false;
           }
 
-          // EscapeUriString does not escape "&" or "=", so values that contain them can split the
-          // query.
-          url += Uri.EscapeUriString(entry.Key) + "=" + Uri.EscapeUriString(entry.Value);
+          // EscapeDataString also escapes "&" and "=", so values that contain them stay within
+          // their own parameter.
+          url += Uri.EscapeDataString(entry.Key) + "=" + Uri.EscapeDataString(entry.Value);
         }
 
         return url;
