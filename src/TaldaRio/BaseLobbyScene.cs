@@ -494,8 +494,13 @@ namespace TaldaRio
 		
 		protected virtual void InitLobbyLabels()
 		{
-			// Places each value label left of its title by the title's rendered width; it assumes
-			// all four labels exist.
+			// Places each value label left of its title by the title's rendered width; it does
+			// nothing when the value labels are absent.
+			if (labelNumPlayers == null || labelNumGames == null)
+			{
+				return;
+			}
+
 			Vector3 position = labelNumPlayers.transform.position;
 			Vector3 realPosition = labelNumPlayersTitle.transform.position;
 			position.x = realPosition.x - labelNumPlayersTitle.renderer.bounds.size.x;
