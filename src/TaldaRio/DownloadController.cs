@@ -514,6 +514,7 @@ namespace TaldaRio
             if (memCache.Length != MemCacheSize)
             {
                 Array.Resize(ref memCache, MemCacheSize);
+                memCacheHead = Math.Min(memCacheHead, MemCacheSize);
             }
         }
 
