@@ -348,7 +348,7 @@ namespace TaldaRio
 
         /// <summary>
         /// Reports true only if none of the requested scopes is listed with a status other than
-        /// "granted". A scope missing from the response counts as granted. Any error or unreadable
+        /// "granted". A scope missing from the response counts as not granted. Any error or unreadable
         /// reply reports false.
         /// </summary>
         public void CheckScope(string scope, Action<bool> result)
@@ -366,8 +366,13 @@ namespace TaldaRio
                 {
                     var sucess = true;
                     var scopes = SplitScope(scope);
+                    var granted = new List<string>();
                     foreach (Dictionary<string, object> p in permissions)
                     {
+                        if (p != null && (string)p["status"] == "granted")
+                        {
+                            granted.Add((string)p["permission"]);
+                        }
                         if (p != null &&
                             scopes.Contains((string)p["permission"]) == true &&
                             (string)p["status"] != "granted")
@@ -376,7 +381,7 @@ namespace TaldaRio
                             break;
                         }
                     }
-                    result(sucess);
+                    result(sucess && scopes.TrueForAll(s => granted.Contains(s)));
                 }
                 else
                 {
@@ -551,7 +556,7 @@ namespace TaldaRio
             Facebook.FacebookDelegate fDelegate = fbresult =>
             {
                 var hashInvite = XUPorterJSON.MiniJsonExtensions.hashtableFromJson(fbresult.Text);
-                var success = !hashInvite.Contains("error_code") && !hashInvite.Contains("cancelled") &&
+                var success = hashInvite != null && !hashInvite.Contains("error_code") && !hashInvite.Contains("cancelled") &&
                               !hashInvite.Contains("error") && !hashInvite.Contains("error_message");
                 if (success)
                 {

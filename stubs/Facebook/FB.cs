@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (FB, FBResult, Facebook.FacebookDelegate, InitDelegate, HideUnityDelegate,
 // HttpMethod). Init succeeds; nobody is logged in until Login, which answers with a token. Graph requests answer with the
 // file <DataFolder>/facebook/<path>.json of the run (path without its query, each character other than a letter, digit,
-// '.', '-' or '_' made '_', e.g. "v2.0_me_invitable_friends.json"), {"data":[]} where there is none. A login reads its
+// '.', '-' or '_' made '_', e.g. "v2.0_me_invitable_friends.json"), {"data":[]} where there is none, and me/permissions
+// where there is none with the scopes granted by the logins, as granted. A login grants the scopes it asks for and reads its
 // user id and token from <DataFolder>/facebook/login.json ({"user_id": ..., "access_token": ...}) where there is one.
 // Dialogs (app requests, feed) answer with a plain success; FB.AppRequests keeps the recipients of each app request.
 using System;
@@ -51,6 +52,9 @@ public static class FB
     // The recipients of each app request (invitation) since the last Reset.
     public static readonly List<string[]> AppRequests = new List<string[]>();
 
+    // The scopes granted by the logins since the last Reset.
+    private static readonly List<string> grantedScopes = new List<string>();
+
     public static bool IsInitialized { get; private set; }
 
     public static bool IsLoggedIn { get; private set; }
@@ -72,6 +76,7 @@ public static class FB
         UserId = null;
         AccessToken = null;
         AppRequests.Clear();
+        grantedScopes.Clear();
     }
 
     public static void Init(Facebook.InitDelegate onInitComplete, string appId = null, bool cookie = true, bool logging = true,
@@ -110,6 +115,13 @@ public static class FB
         AccessToken = token;
         AccessTokenExpiresAt = DateTime.UtcNow.AddDays(60);
         IsLoggedIn = true;
+        foreach (string granted in (scope ?? string.Empty).Split(','))
+        {
+            if (granted.Trim().Length > 0 && !grantedScopes.Contains(granted.Trim()))
+            {
+                grantedScopes.Add(granted.Trim());
+            }
+        }
         Answer(callback, Facebook.MiniJSON.Json.Serialize(new Dictionary<string, object>
         {
             { "is_logged_in", true },
@@ -136,7 +148,17 @@ public static class FB
     public static void API(string query, Facebook.HttpMethod method, Facebook.FacebookDelegate callback = null,
         Dictionary<string, string> formData = null)
     {
-        string text = ReadDataFile(SanitizePath(query));
+        string path = SanitizePath(query);
+        string text = ReadDataFile(path);
+        if (text == null && IsLoggedIn && path.EndsWith("me_permissions"))
+        {
+            List<object> permissions = new List<object>();
+            foreach (string granted in grantedScopes)
+            {
+                permissions.Add(new Dictionary<string, object> { { "permission", granted }, { "status", "granted" } });
+            }
+            text = Facebook.MiniJSON.Json.Serialize(new Dictionary<string, object> { { "data", permissions } });
+        }
         Answer(callback, text ?? "{\"data\":[]}");
     }
 
