@@ -45,6 +45,14 @@ namespace TaldaRio
             Layout();
         }
 
+        void OnEnable()
+        {
+            if (LayoutPending)
+            {
+                CoroutineExt.WaitForFramesAndExec(this, 1, _ => LayoutInternal());
+            }
+        }
+
         public void LayoutLater()
         {
             if (!LayoutPending)
@@ -108,8 +116,12 @@ namespace TaldaRio
 
             ComputeLayoutSize(rowSize, colSize, ref maxLabelHeight);
 
+            var activeCount = 0;
+            transform.ActiveChildren().ForEach((i, child) => activeCount++);
+            var usedRows = (activeCount + MaxCols - 1) / MaxCols;
+
             float rowTotalSize = 0.0f;
-            for (var i = 0; i < rowSize.Length; i++)
+            for (var i = 0; i < usedRows; i++)
             {
                 // Spacing is added on both sides of each row and column, so a row 50 high with
                 // RowSpacing 5 takes 60.
@@ -215,7 +227,7 @@ namespace TaldaRio
                 {
                     // Each new row restarts at the first column's offset and moves down by the
                     // previous row's full size.
-                    colOrientationOffset = initialColOrientationOffset;
+                    colOrientationOffset = initialColOrientationOffset - ColSpacing;
 
                     if (row > 0)
                     {
