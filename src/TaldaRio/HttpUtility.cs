@@ -80,6 +80,10 @@ namespace TaldaRio
                             {
                                 i++;
                             } // ditto
+                            catch (OverflowException)
+                            {
+                                i++;
+                            } // ditto
                         }
                         else
                         { // named entity
