@@ -57,7 +57,7 @@ namespace TaldaRio
         {
             get
             {
-                return secondColor.ColorVal;
+                return secondColor != null ? secondColor.ColorVal : Color.grey;
             }
             set
             {
