@@ -38,6 +38,8 @@ public class LoadingSreenManager : PersistentSingleton<LoadingSreenManager, Show
 	private LoadingStyleConfig config;
 	/// <summary> True if loading screen requires a spirte collection </summary>
 	private bool usesCollection;
+	/// <summary> Counts hide requests so a pending remote show can tell it was superseded </summary>
+	private int hideCount;
 
 	/// <summary> Do not use directly, always use <see cref="PersistentSingleton.Instance"/> &lt;LoadingSreenManager>() </summary>
 	public LoadingSreenManager() { }
@@ -141,6 +143,8 @@ public class LoadingSreenManager : PersistentSingleton<LoadingSreenManager, Show
 	/// <param name="onShow">The call back when the loading screen is shown, called with true once shown, or false if the remote sprite could not be set.</param>
 	/// <param name="animate">If true, the loading screen will animate the show or hide</param>
 	public void Show(bool show, Action<bool> onShow = null, bool animate = true) {
+		if (!show) { hideCount++; }
+		int hidesAtRequest = hideCount;
 		Action doShow = delegate() {
 			Showing = show;
 			if (animate) {
@@ -166,6 +170,7 @@ public class LoadingSreenManager : PersistentSingleton<LoadingSreenManager, Show
 			// On failure the screen stays hidden and onShow gets false. onShow is never called
 			// when hiding.
 			RemoteSpriteLoadingScreen.SetSprite(config.RemoteSpriteResource, (success) => {
+				if (hidesAtRequest != hideCount) { return; }
 				if (success) {
 					doShow();
 				} else if (onShow != null) { onShow(false); }
