@@ -10,7 +10,7 @@ namespace TaldaRio {
         /// <summary> Fallback in case Language and Locale are unsupported. </summary>
         public const string FallbackLocaleCode = "en";
         /// <summary> Fallback in case Language and Locale are unsupported. </summary>
-        public const string FallbackLangCultureName = "en-EN";
+        public const string FallbackLangCultureName = "en-US";
         /// <summary> Fallback in case Language and Locale are unsupported. </summary>
         public const SystemLanguage FallbackSysLang = SystemLanguage.English;
 
@@ -76,7 +76,7 @@ namespace TaldaRio {
         }
         /// <summary> Gets the languageculture info name that best fits the provided localeCode </summary>
         public static string LanguageCultureName(string localeCode) {
-            // Unknown codes give "en-EN", which differs from the "en-US" mapped for "en".
+            // Unknown codes give "en-US", the same name mapped for "en".
             return LanguageCultureNameByLanguageCode.ContainsKey(localeCode) ? LanguageCultureNameByLanguageCode[localeCode] : FallbackLangCultureName;
         }
         /// <summary> Gets a CultureInfo from the best culture name that can represent the provided language </summary>
