@@ -131,6 +131,7 @@ namespace TaldaRio
             else if (lastDeviceLocale != string.Empty && currentDeviceLocale != lastDeviceLocale)
             {
                 PlayerPrefs.SetString(DeviceLocaleKey, currentDeviceLocale);
+                PlayerPrefs.SetString(CurrentLocaleKey, currentDeviceLocale);
                 this._currentSelectedLanguage = LocaleCodes.SysLanguage(currentDeviceLocale);
                 ClearPrefs();
                 ClearDiccs();
