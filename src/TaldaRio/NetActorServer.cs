@@ -52,6 +52,13 @@ namespace TaldaRio
                     socket.OnClientConnected = OnSocketClientConnected;
                     socket.OnDisconnect = OnSocketDisconnect;
                     IsListening = socket.Listen<T>(port, listenIp, backlog);
+                    if (!IsListening)
+                    {
+                        // A refused Listen, e.g. a port in use, releases the socket so a later
+                        // Listen can try again.
+                        socket.Disconnect();
+                        socket = null;
+                    }
                     return IsListening;
                 }
                 catch (Exception e)
