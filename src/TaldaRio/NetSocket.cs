@@ -75,8 +75,7 @@ namespace TaldaRio
             if (so.receiveBuffer.Count < 1)
                 return false;
 
-            byte lastByte = so.receiveBuffer[so.Lenght - 1];
-            return lastByte == NULL_TERMINATOR;
+            return so.receiveBuffer.IndexOf(NULL_TERMINATOR) >= 0;
         }
 
         private void CloseSafe()
@@ -156,16 +155,24 @@ namespace TaldaRio
 
         private void OnReceiveDone(RecvStateObject so)
         {
-                if (OnReceiveData != null)
+                int end;
+                while ((end = so.receiveBuffer.IndexOf(NULL_TERMINATOR)) >= 0)
                 {
-                    int copyCount = so.Lenght - 1;
-                    byte[] data = new byte[copyCount];
-                    so.receiveBuffer.CopyTo(0, data, 0, copyCount);
+                    if (OnReceiveData != null)
+                    {
+                        int copyCount = end;
+                        byte[] data = new byte[copyCount];
+                        so.receiveBuffer.CopyTo(0, data, 0, copyCount);
 
-                    OnReceiveData(this, data);
+                        OnReceiveData(this, data);
+                    }
+                    so.receiveBuffer.RemoveRange(0, end + 1);
+                    so.Lenght -= end + 1;
                 }
 
-                BeginReceive();
+                if (Socket != null)
+                    Socket.BeginReceive(so.buffer, 0, RecvStateObject.BUFFER_SIZE, 0,
+                         new AsyncCallback(this.OnReceive), so);
         }
 
         public void BeginSend(byte[] buffer)
