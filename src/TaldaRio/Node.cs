@@ -1012,11 +1012,11 @@ namespace TaldaRio
             if (!string.IsNullOrEmpty(tag))
             {
                 // With a non-empty tag, a second request for the same type and tag leaves without
-                // instantiating. Its loading entry is then cleared only by a later ClosePopup or
-                // by a failed load.
+                // instantiating. Its loading entry is cleared before it leaves.
                 if (FindPopup<T>(tag) != null)
                 {
                     // Popup is already opened, do not open it!
+                    _loadingPopups.RemoveAll(x => Utils.EqualsWithNull(x.Name, resourceName) && Utils.EqualsWithNull(x.Tag, tag));
                     yield break;
                 }
             }
@@ -1244,7 +1244,7 @@ namespace TaldaRio
                             }
                         }
                     });
-                }, null, tag);
+                }, null, null);
             }
         }
 
