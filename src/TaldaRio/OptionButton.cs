@@ -267,7 +267,7 @@ namespace TaldaRio
 		{
 			// Out-of-range indices wrap by modulo over the option count: with 4 options, index 5
 			// becomes 1.
-			SelectedIndex = ((SelectedIndex >= 0 && SelectedIndex < options.Count) ? SelectedIndex : Utils.Mod(SelectedIndex, options.Count));
+			SelectedIndex = ((options.Count == 0 || (SelectedIndex >= 0 && SelectedIndex < options.Count)) ? SelectedIndex : Utils.Mod(SelectedIndex, options.Count));
 			UpdateOption();
 			UpdateNavigationButtons();
 		}
