@@ -40,6 +40,8 @@ namespace TaldaRio
 
 		private bool removeFromContainersDeferred;
 
+		private bool countedOpen;
+
 		protected bool isOpening;
 
 		private bool isOutside;
@@ -204,6 +206,7 @@ namespace TaldaRio
 					}
 					// Counted before the dim and registration; OnDie decrements it again.
 					popupOpenCount++;
+					countedOpen = true;
 					if (OnOpen != null)
 					{
 						OnOpen(this);
@@ -292,11 +295,14 @@ namespace TaldaRio
 			}
 			// Never lets the count go below zero; at zero, or once it reaches 30, depth and count
 			// reset together.
-			popupOpenCount = Mathf.Max(0, popupOpenCount = popupOpenCount - 1);
-			if (popupOpenCount == 0 || popupOpenCount >= 30)
+			if (countedOpen)
 			{
-				popupZ = 0;
-				popupOpenCount = 0;
+				popupOpenCount = Mathf.Max(0, popupOpenCount = popupOpenCount - 1);
+				if (popupOpenCount == 0 || popupOpenCount >= 30)
+				{
+					popupZ = 0;
+					popupOpenCount = 0;
+				}
 			}
 			Resources.UnloadUnusedAssets();
 		}
