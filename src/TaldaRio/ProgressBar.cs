@@ -124,9 +124,9 @@ namespace TaldaRio
 
 		protected virtual float UpdateAlpha()
 		{
-			// Elapsed fraction is clamped between the old and new progress: going from 0.2 to 0.8
-			// over 1 second, at 0.5 seconds the eased input is 0.5.
-			return Tweener.EaseOut(EasingFunction, Mathf.Clamp((Time.time - startTime) / Duration, initialProgress, Progress));
+			// Elapsed fraction is clamped to 0..1, eased, then used to move from the old to the new
+			// progress: going from 0.2 to 0.8 over 1 second, at 0.5 seconds the eased input is 0.5.
+			return Mathf.Lerp(initialProgress, Progress, Tweener.EaseOut(EasingFunction, Mathf.Clamp01((Time.time - startTime) / Duration)));
 		}
 
 		private void Update()
@@ -136,8 +136,8 @@ namespace TaldaRio
 				return;
 			}
 			alphaParam.FloatVal = UpdateAlpha();
-			// Playback stops only once alpha reaches 1.
-			if (alphaParam.FloatVal >= 1f)
+			// Playback stops only once the full Duration has elapsed.
+			if (Time.time - startTime >= Duration)
 			{
 				StopAnimation();
 			}
