@@ -51,11 +51,15 @@ namespace TaldaRio
 		}
 
         /// <summary>
-        /// Always looks up the Android entry, whatever platform the app runs on.
+        /// Looks up the iOS entry on iOS builds and the Android entry on any other build.
         /// </summary>
         public PlatformSettingsEntry GetCurrentPlatformSettings()
 		{
+#if UNITY_IOS || UNITY_IPHONE
+            return GetPlatformSettings(SupportedPlatforms.Ios);
+#else
             return GetPlatformSettings(SupportedPlatforms.Android);
+#endif
 		}
 
 		public enum SpinnerType
