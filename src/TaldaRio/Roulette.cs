@@ -262,6 +262,7 @@ namespace TaldaRio {
         /// </summary>
         public void SetVelocity(float velocity) {
             Velocity = velocity;
+            maxVelocity = velocity;
             IsConsVelocity = true;
         }
 
@@ -340,9 +341,10 @@ namespace TaldaRio {
 
             if (RouletteBody != null) {
                 // Turns the slice onto the pointer. An invalid id gives angle 0, so nothing moves.
-                RotateBody(-to);
+                RotateBody(to);
             }
 
+            updatingSlice = false;
             UpdateCurrentSlice();
         }
 
