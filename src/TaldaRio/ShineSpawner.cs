@@ -28,6 +28,9 @@ namespace TaldaRio
 		// The intention of this list is to allow for dynamic spawn points, i.e. spawn points attached to rotating gear
 		List<SpawnPoint> activeSpawnPoints = new List<SpawnPoint>();
 
+		// Points taken out of SpawnPoints while a shine is showing at them
+		HashSet<SpawnPoint> takenSpawnPoints = new HashSet<SpawnPoint>();
+
 		protected override void OnAwake()
 		{
 			base.OnAwake();
@@ -84,6 +87,7 @@ namespace TaldaRio
 
 		public void UnregisterSpawnPoint(SpawnPoint spawnPoint)
 		{
+			takenSpawnPoints.Remove(spawnPoint);
 			if (SpawnPoints.Contains(spawnPoint))
 			{
 				SpawnPoints.Remove(spawnPoint);
@@ -136,6 +140,7 @@ namespace TaldaRio
 							// Taken out of the list while in use so two shines never share a
 							// point; ReturnToPool adds it back.
 							SpawnPoints.Remove(spawnPoint);
+							takenSpawnPoints.Add(spawnPoint);
 						}
 
 						// Get instance
@@ -164,8 +169,8 @@ namespace TaldaRio
 		{
 			shine.SetActive(false);
 			shine.StopAllActions();
-			// Puts the point back for reuse, whether or not it was removed on spawn.
-			if (!SpawnPoints.Contains(shine.SpawnPoint))
+			// Puts the point back for reuse if it was removed on spawn and is still registered.
+			if (takenSpawnPoints.Remove(shine.SpawnPoint) && !SpawnPoints.Contains(shine.SpawnPoint))
 			{
 				SpawnPoints.Add(shine.SpawnPoint);
 			}
