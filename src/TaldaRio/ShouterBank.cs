@@ -82,12 +82,12 @@ namespace TaldaRio
         protected abstract AudioSource BankLoadShout(string shout, bool loop);
 
         /// <summary>
-        /// Unlike the other lookups the name is not lower-cased here, so callers must pass it in
-        /// lower case.
+        /// Like the other lookups the name is lower-cased here, so callers may pass it in
+        /// any case.
         /// </summary>
         public AudioSource LoadShout(string shout, bool loop)
         {
-            return BankLoadShout(shout, loop);
+            return BankLoadShout(shout.ToLowerInvariant(), loop);
         }
 
         protected abstract AudioSource BankShout(string shout);
