@@ -44,8 +44,8 @@ namespace TaldaRio
 		{
 			if(ParentSlider != null && isSliding)
 			{
-				// Reads the first touch only, and only works while a touch is present.
-				if(Input.GetTouch(0).phase == TouchPhase.Ended)
+				// Reads the first touch only; with no touch present, falls back to the mouse button.
+				if(Input.touchCount > 0 ? Input.GetTouch(0).phase == TouchPhase.Ended : !Input.GetMouseButton(0))
 					OnSlidingEnded();
 			}
 		}
