@@ -486,6 +486,12 @@ namespace TaldaRio {
             Array.Resize(ref points, points.Length - 3);
             Array.Resize(ref modes, modes.Length - 1);
 
+            if (Loop) {
+                points[points.Length - 1] = points[0];
+                modes[modes.Length - 1] = modes[0];
+                EnforceMode(0);
+            }
+
             Array.Resize(ref ChunksPerCurve, CurveCount);
         }
 
@@ -868,6 +874,7 @@ namespace TaldaRio {
             // Acts only while paused.
             if (IsStopped || !IsPaused) return;
 
+            IsPaused   = false;
             IsPlaying  = true;
             IsSleeping = false;
             if (OnResume!=null) OnResume(this);
