@@ -118,7 +118,7 @@ namespace TaldaRio
                 // elapsed fraction. A zero Duration skips this, avoiding division by zero.
                 var progress = !end ?
                     (Direction == ProgressDirection.Right ? time / (float)Duration : 1 - time / (float)Duration) :
-                    (Direction == ProgressDirection.Right ? 1 : 0);
+                    (Direction == ProgressDirection.Right ? 0 : 1);
                 alphaParam.FloatVal = Mathf.Clamp01(progress);
             }
 
