@@ -78,9 +78,9 @@ namespace TaldaRio
         /// </summary>
         public static string UnescapeUriString(string str)
         {
-            // '+' becomes a space after percent-decoding, so "hello+world%21" gives "hello
+            // '+' becomes a space before percent-decoding, so "hello+world%21" gives "hello
             // world!".
-            return string.Join(" ", Uri.UnescapeDataString(str).Split('+'));
+            return Uri.UnescapeDataString(string.Join(" ", str.Split('+')));
         }
     }
 }
