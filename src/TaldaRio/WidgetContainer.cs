@@ -27,8 +27,8 @@ namespace TaldaRio
 
 				if (a.AlwaysOnTop == b.AlwaysOnTop)
 				{
-					// Never returns 0, so equal orders keep no stable order after sorting.
-					return a.GetContainerSortingOrder() <= b.GetContainerSortingOrder() ? -1 : 1;
+					// Equal orders return 0, so sorting keeps no particular order between them.
+					return a.GetContainerSortingOrder().CompareTo(b.GetContainerSortingOrder());
 				}
 				else
 				{
@@ -224,9 +224,9 @@ namespace TaldaRio
 						for (int i = 0; i < widgets.Length;i++ )
 						{
 							Widget b = widgets [i];
-							// The end event goes only to widgets containing the release point. A
-							// widget released outside keeps IsTouching true.
-							if (b.ContainsPoint(touchPosition))
+							// The end event goes to widgets containing the release point and to
+							// widgets still being touched.
+							if (b.ContainsPoint(touchPosition) || b.IsTouching)
 							{
 								b.OnTouchEnded(touchPosition);
 							}
