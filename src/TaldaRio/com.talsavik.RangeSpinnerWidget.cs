@@ -78,19 +78,16 @@ namespace TaldaRio
 		}
 
 		/// <summary>
-		/// Only the upper bound is checked; a negative index, such as the -1 the search helpers can
-		/// return, throws on the array access.
+		/// An index outside Values, such as the -1 the search helpers can return, is refused.
 		/// </summary>
 		public bool TryUpdateValue(int newIndex)
 		{
-			if (newIndex >= Values.Length)
+			if (newIndex < 0 || newIndex >= Values.Length)
 				return false;
 
 			int newValue = Values[newIndex];
 
-			// Every registered validator runs, but a multicast delegate yields only the last one's
-			// result, so that result alone decides.
-			if (newValueValidator != null && !newValueValidator(newValue))
+			if (!IsValid(newValue))
 				return false;
 
 			CurrentValueIndex = newIndex;
@@ -107,11 +104,21 @@ namespace TaldaRio
 
 		public void TryUpdateMaxPossibleValue()
 		{
-			// Steps right until a move is refused; with CycleRight set it may wrap to the bottom,
-			// so the loop count, not the edge, bounds it.
+			// Steps right until a move is refused or the top is reached; with CycleRight set a
+			// step from the top would wrap to the bottom.
 			for (int current = CurrentValueIndex; current < Values.Length; ++current)
-				if (!TryUpdateValue(true))
+				if (CurrentValueIndex == Values.Length - 1 || !TryUpdateValue(true))
 					break;
+		}
+
+		// Every registered validator runs, and any one rejecting the value refuses it.
+		bool IsValid(long newValue)
+		{
+			if (newValueValidator != null)
+				foreach (NewValueValidatorDelegate validator in newValueValidator.GetInvocationList())
+					if (!validator(newValue))
+						return false;
+			return true;
 		}
 
 		public void TryEnableButtons()
@@ -142,7 +149,7 @@ namespace TaldaRio
 			for (int step = 0; step < Values.Length; ++step) {
 				int newValue = Values[step];
 
-				if (newValueValidator != null && !newValueValidator(newValue))
+				if (!IsValid(newValue))
 					continue;
 				
 				return step;
@@ -153,11 +160,11 @@ namespace TaldaRio
 
 		int FindFirstPossibleFromTop()
 		{
-			// The loop stops before index 0, so from the top the first value is never found.
-			for (int step = Values.Length - 1; step > 0; --step) {
+			// The loop runs from the top down to index 0 inclusive.
+			for (int step = Values.Length - 1; step >= 0; --step) {
 				int newValue = Values[step];
 				
-				if (newValueValidator != null && !newValueValidator(newValue))
+				if (!IsValid(newValue))
 					continue;
 				
 				return step;
@@ -195,7 +202,7 @@ namespace TaldaRio
 			
 			int newValue = Values[delta];
 			
-			if (newValueValidator != null && !newValueValidator(newValue))
+			if (!IsValid(newValue))
 				return !right ? FindFirstPossibleFromBottom() : FindFirstPossibleFromTop();
 			
 			return delta;
