@@ -112,7 +112,7 @@ namespace TaldaRio
         public long GetRealValue(float value) {
             // The float is truncated to pick an entry; 2.7 reads ValuesArray[2], and past the end
             // the number itself is returned.
-            if ( ValuesArray.Count > value ) return ((long)ValuesArray[(int)value]);
+            if ( (int)value >= 0 && ValuesArray.Count > value ) return ((long)ValuesArray[(int)value]);
             return (long)value;
         }
 
