@@ -90,6 +90,8 @@ namespace TaldaRio
             Cells.Clear();
             CellsInitial.Clear();
             indexCache.Clear();
+            SortPending = false;
+            SortLength = 0;
             Rows = 0;
             Columns = 0;
         }
@@ -356,7 +358,7 @@ namespace TaldaRio
 
         public void ScrollTo(int Column) {
             // Moves so the middle of the given column sits at centerDisplacement.
-            ScrollZone.ForceDisplacemet(new Vector2(-(Column * CellSize.x) + centerDisplacement - CellSize.x / 2, 0));
+            ScrollZone.ForceDisplacemet(new Vector2(-(Column * (CellSize.x + MarginH * 0.5f)) + centerDisplacement - CellSize.x / 2, 0));
         }
 
         private class CellSorter : IComparer<GameObject>
