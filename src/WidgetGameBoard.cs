@@ -197,7 +197,8 @@ public class WidgetGameBoard : WidgetContainer
 	private IEnumerator BrokenBoard(List<PlayerSelection> selections) {
 		Debug.LogWarning("TABLERO ROTO - RESETEAMOS");
 		InitNumbies(board, width, height, deep, mode, range);
-		numbiesSelectionQueue = selections;
+		BlockAllNumbies();
+		numbiesSelectionQueue.AddRange(selections);
 		
 		yield return StartCoroutine(ProcessQueue(false));
 	}
