@@ -18,9 +18,8 @@ public class WidgetTimerPlayerBox : WidgetPlayerBox {
 
 	private void InitComponents() {
 		var labelTimerObj = GetChildTransform("LabelTimer");
-		// The transform may be absent, and calling GetComponent on it then fails before the null
-		// check on the label.
-		labelTimer 			= labelTimerObj.GetComponent<TaldaRio.Label>();
+		// The transform may be absent, and the label is then left null.
+		labelTimer 			= labelTimerObj != null ? labelTimerObj.GetComponent<TaldaRio.Label>() : null;
 		originalLabelTimerColor = labelTimer != null ? labelTimer.color : Color.cyan;
 	}
 
