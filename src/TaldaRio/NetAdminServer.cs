@@ -117,6 +117,7 @@ namespace TaldaRio
             PersistentSingleton<Logger, HideInHierarchy>.Instance.OnLog -= this.HandleLog;
             PersistentSingleton<Logger, HideInHierarchy>.Instance.OnLog += this.HandleLog;
 
+            this.OnClientReceiveData -= this.HandleMessage;
             this.OnClientReceiveData += this.HandleMessage;
             ProjectSettings.RuntimeSettingsEntry settings = ProjectSettings.GetInstance().RuntimeSettings;
             this.Listen<NetSocketAdmin, NetAdminMessage>(settings.AdminServerPort, settings.AdminServerIp.ToIp());
