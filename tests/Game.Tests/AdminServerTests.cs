@@ -28,10 +28,9 @@ namespace Game.Tests
 
                 using (AdminClient admin = new AdminClient(Port))
                 {
-                    JsonObject reply = admin.Ask(run, "{\"type\":\"Nonsense\",\"data\":{},\"Id\":4}");
-                    Assert.Equal("UnkownMessage", (string)reply["type"]);
-
-                    reply = admin.Ask(run, "{\"type\":\"RemoteLog_Subscribe\",\"data\":{},\"Id\":5}");
+                    // Two messages in one write each get their reply.
+                    JsonObject reply = admin.Ask(run, "{\"type\":\"Nonsense\",\"data\":{},\"Id\":4}", "{\"type\":\"RemoteLog_Subscribe\",\"data\":{},\"Id\":5}");
+                    Assert.NotNull(admin.Has("UnkownMessage"));
                     Assert.Equal("Success", (string)reply["type"]);
                     Assert.Equal(5, (int)reply["Id"]);
 
@@ -73,7 +72,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ServerIsNotListeningWhenItsPortIsTaken()
+        public void ServerIsNotListeningWhileItsPortIsTakenThenListens()
         {
             using (GameRun run = new GameRun())
             {
@@ -89,6 +88,8 @@ namespace Game.Tests
                 {
                     taken.Stop();
                 }
+                GameClient.Instance.StartAdminServer();
+                Assert.True(GameClient.Instance.IsAdminServerActive());
             }
         }
 
@@ -123,14 +124,15 @@ namespace Game.Tests
                 new Thread(Read) { IsBackground = true }.Start();
             }
 
-            /// <summary>Sends a message and runs frames until its reply (any type but RemoteLog) comes.</summary>
-            public JsonObject Ask(GameRun run, string message)
+            /// <summary>Sends the messages in one write and runs frames until a reply (any type but RemoteLog) to each
+            /// comes; gives the last.</summary>
+            public JsonObject Ask(GameRun run, params string[] messages)
             {
                 int before = Replies().Count;
-                byte[] bytes = Encoding.UTF8.GetBytes(message + "\0");
+                byte[] bytes = Encoding.UTF8.GetBytes(string.Join("\0", messages) + "\0");
                 tcp.GetStream().Write(bytes, 0, bytes.Length);
-                Assert.True(run.WaitFor(() => Replies().Count > before, 5), "no reply to " + message);
-                return Replies()[before];
+                Assert.True(run.WaitFor(() => Replies().Count >= before + messages.Length, 5), "no reply to " + string.Join(" ", messages));
+                return Replies()[before + messages.Length - 1];
             }
 
             /// <summary>The first message of that type received, or null.</summary>

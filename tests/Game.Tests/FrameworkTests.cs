@@ -170,8 +170,15 @@ namespace Game.Tests
                 Assert.True(AssetBundleManager.Instance.HasAssetBundle("ui"));
                 Assert.Equal(1, Requests("GET /static/unity/assetBundles/numbers/android/ui.unity3d?bundle_version=3 -> 200"));
 
-                // Once it is there, the optional missing bundle does not stop the set.
+                // Two downloads of it at once both finish: the second finds the bundle the first fetched.
                 WriteBytes(run, folder + "sounds.unity3d", new byte[] { 4 });
+                bool? first = null, second = null;
+                AssetBundleManager.DownloadAssetBundleStatic(master.BundleList.Last(), ok => first = ok);
+                AssetBundleManager.DownloadAssetBundleStatic(master.BundleList.Last(), ok => second = ok);
+                Assert.True(run.WaitFor(() => first != null && second != null, 10));
+                Assert.True(first == true && second == true);
+
+                // Once it is there, the optional missing bundle does not stop the set.
                 loaded = null;
                 master.Load(ok => loaded = ok);
                 Assert.True(run.WaitFor(() => loaded != null, 10));

@@ -169,6 +169,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BoardRebuiltAfterPicksThatDifferStillShowsTheLine()
+        {
+            string mine = Status(1, new[] { 3, 2 }, 9, 0, 3, 2, 2), differing = Status(1, new[] { 3, 1 }, 9, 0, 3, 2, 2);
+            bool[] down = Enumerable.Range(0, 16).Select(i => i / 4 == 3).ToArray();
+            using (GameRun run = OpenMatch(Start, prepare: Replies("numbies.select", RoomVars(mine), "{\"wait\": 6}", RoomVars(differing))))
+            {
+                run.Run("touch NumbieWater");
+                Assert.True(run.WaitFor(() => LineOn(run).SequenceEqual(down)), "the line of (3, 2) down");
+                Assert.True(run.WaitFor(() => run.Log.Contains("TABLERO ROTO"), 15), run.Log);
+                run.Run("wait 1");
+                Assert.True(run.WaitFor(() => LineOn(run).SequenceEqual(down)), "the same line on the rebuilt board");
+            }
+        }
+
+        [Fact]
         public void WrongMoveShowsGameError()
         {
             using (GameRun run = OpenMatch(Start, prepare: Replies("numbies.select", "{\"cmd\": \"message\", \"params\": {\"id\": 2}}")))
