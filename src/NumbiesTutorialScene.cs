@@ -46,7 +46,7 @@ public class NumbiesTutorialScene : TaldaRio.Scene
 	/// Starts at the player's move type because isPlayerTurn starts true; NextStep keeps the two in
 	/// step.
 	/// </summary>
-	private int nextMove = 2;
+	private int nextMove = playerMoveType;
     public Avatar avatarPlayer { get; private set; }
     public Avatar avatarBot { get; private set; }
     public bool isPlayerTurn { get; private set; }

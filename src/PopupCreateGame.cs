@@ -648,8 +648,8 @@ public class PopupCreateGame : Popup
 			// The server minimum is applied after the band formula, so it overrides a bet derived
 			// from a small minCoins. The 500,000,000 cap is applied last and wins over both.
 			this.betCoins = Math.Max((long)gameClient.MinCoinsGame,betCoins);
-			if (this.betCoins > 500000000)
-				this.betCoins = 500000000;
+			if (this.betCoins > max)
+				this.betCoins = max;
 			labelBetPrice.text = this.betCoins.ToString();
 		};
 
