@@ -116,8 +116,7 @@ namespace TaldaRio
 
             ComputeLayoutSize(rowSize, colSize, ref maxLabelHeight);
 
-            var activeCount = 0;
-            transform.ActiveChildren().ForEach((i, child) => activeCount++);
+            var activeCount = transform.ActiveChildren().Count;
             var usedRows = (activeCount + MaxCols - 1) / MaxCols;
 
             float rowTotalSize = 0.0f;

@@ -115,11 +115,11 @@ public static class FB
         AccessToken = token;
         AccessTokenExpiresAt = DateTime.UtcNow.AddDays(60);
         IsLoggedIn = true;
-        foreach (string granted in (scope ?? string.Empty).Split(','))
+        foreach (string granted in (scope ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
         {
-            if (granted.Trim().Length > 0 && !grantedScopes.Contains(granted.Trim()))
+            if (!grantedScopes.Contains(granted))
             {
-                grantedScopes.Add(granted.Trim());
+                grantedScopes.Add(granted);
             }
         }
         Answer(callback, Facebook.MiniJSON.Json.Serialize(new Dictionary<string, object>
