@@ -309,7 +309,8 @@ namespace TaldaRio
         static void Save(TalsavikCredentials credentials, string email, string password)
         {
             PlayerPrefs.SetString("PlayerEmail", email);
-            PlayerPrefs.SetString("PlayerPassword", password);
+            // The password is not kept on the device; the saved token logs in again.
+            PlayerPrefs.DeleteKey("PlayerPassword");
             PlayerPrefs.SetString("talsavikToken", credentials != null ? credentials.TalsavikToken : string.Empty);
         }
 

@@ -195,15 +195,15 @@ namespace TaldaRio {
 
 		public void Retry(LoginType loginType) {
 			// Changing the login type drops the credentials so the next connect asks the new
-			// provider. A live session is torn down first, then reconnected.
+			// provider. A live session is torn down first, which drops them, then reconnected.
 			if (loginType != CurrentLoginType) {
 				CurrentLoginType = loginType;
-				currentCredentials = null;
 				if (GetConnectionState() >= ConnectionState.Connected) { // Connection and beyond
 					StartJob(JobType.Disconnect, delegate(bool _) {
 						Retry();
 					});
 				} else {
+					currentCredentials = null;
 					StartJob(JobType.Connect);
 				}
 			} else {

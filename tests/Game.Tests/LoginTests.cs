@@ -40,6 +40,14 @@ namespace Game.Tests
                 run.LogIn();
                 Assert.Contains(GameServer.Log, l => l.StartsWith("login Tester Game "));
                 Assert.Contains(GameServer.Log, l => l.StartsWith("ext lobby.clientready"));
+                // The token is kept for the next start, the password is not.
+                Assert.True(TalsavikAuthentication.HasSavedTalsavikToken());
+                Assert.False(PlayerPrefs.HasKey("PlayerPassword"));
+
+                // Another login type while logged in ends this session and logs in with the new one.
+                GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Facebook);
+                Assert.True(run.WaitFor(() => GameServer.Log.Any(l => l.StartsWith("login Facebook"))), run.Log);
+                Assert.Contains(GameServer.Log, l => l == "logout");
             }
         }
 
