@@ -102,11 +102,10 @@ public class CreateGameFriendWidget : Node
 	}
 
 	/// <summary>
-	/// The handler unsubscribes itself first, so it reacts to one friends update after each Init.
+	/// Stays subscribed from Init until the row dies, so every friends update redraws it.
 	/// </summary>
 	private void OnFriendsUpdated()
 	{
-		base.gameClient.Player.OnFriendsUpdated -= new Action(this.OnFriendsUpdated);
 		// If the friend is no longer in the list, the old Friend object is kept and redrawn.
 		for (int i = 0; i < base.gameClient.Player.Friends.Count; i++)
 		{

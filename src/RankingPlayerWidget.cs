@@ -153,8 +153,7 @@ public class RankingPlayerWidget : Node
 
 	private void OnFriendsUpdated()
 	{
-		// Unsubscribed here, so only the first friends update after awake redraws this row.
-		base.gameClient.Player.OnFriendsUpdated -= new Action(this.OnFriendsUpdated);
+		// Subscribed from awake until the row dies, so every friends update redraws it.
 		for (int i = 0; i < base.gameClient.Player.Friends.Count; i++)
 		{
 			Friend friend = base.gameClient.Player.Friends[i];

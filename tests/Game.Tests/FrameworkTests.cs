@@ -84,12 +84,15 @@ namespace Game.Tests
                 using (GameRun run = new GameRun(r =>
                 {
                     r.WriteData("backend/translations/common_en.properties", "__LAST_UPDATE__=5\nTitle.Common=Welcome\n");
-                    r.WriteData("backend/translations/numbers_es.properties", "__LAST_UPDATE__=7\nTitle.Game=Hola\n");
+                    r.WriteData("backend/translations/numbers_es.properties", "__LAST_UPDATE__=7\nTitle.Game=Hola\nTitle.Sale=Oferta {hoy}\n");
                 }))
                 {
                     tk2dTextMesh common = MakeLabel("Title.Common");
                     tk2dTextMesh game = MakeLabel("Title.Game");
                     Assert.True(run.WaitFor(() => common.text == "Welcome" && game.text == "Hola", 10), common.text + " / " + game.text);
+                    // A translation that no argument count can format shows as it is.
+                    tk2dTextMesh sale = MakeLabel("Title.Sale");
+                    Assert.True(run.WaitFor(() => sale.text == "Oferta {hoy}", 2), sale.text);
                     // No Spanish common file: English is fetched and not kept; the Spanish game file is kept with its date.
                     Assert.True(Requests("/api/translations/unity/common_es.properties") + Requests("/api/translations/unity/common_es/lastUpdate") > 0);
                     Assert.Equal("0", PlayerPrefs.GetString(Locales.CommonLastUpdateKey, "0"));
@@ -232,10 +235,16 @@ namespace Game.Tests
                 run.Host.Scenes["PreLobbyScene"] = new[] { "TaldaRio.LobbyScene" };
                 run.LogIn();
                 // An online friend in a room, and one friend slot in the popup as the prefab holds it.
-                Servers.GameServer.Push("{\"cmd\": \"lobby.listfriends\", \"params\": {\"f\": [{\"id\": {\"t\": \"long\", \"v\": 2002}, \"f\": {\"t\": \"long\", \"v\": 77}, \"nickname\": \"Pal\", \"online\": true,"
-                    + " \"p\": {\"t\": \"long[]\", \"v\": [1, 2, 3]}, \"coinsl\": {\"t\": \"long\", \"v\": 100}, \"achievement\": 0, \"r\": {\"id\": 5}}]}}");
+                string pal = "{\"cmd\": \"lobby.listfriends\", \"params\": {\"f\": [{\"id\": {\"t\": \"long\", \"v\": 2002}, \"f\": {\"t\": \"long\", \"v\": 77}, \"nickname\": \"Pal\", \"online\": true,"
+                    + " \"p\": {\"t\": \"long[]\", \"v\": [1, 2, 3]}, \"coinsl\": {\"t\": \"long\", \"v\": 100}, \"achievement\": 0, \"r\": {\"id\": 5}}]}}";
+                Servers.GameServer.Push(pal);
                 ((GameObject)Resources.Load("Prefabs/Popups/PopupCreateGame")).transform.FindChild("PanelRight/VirtualListFriends/Slot0");
                 run.Run("wait 2", "touch ButtonCreateGame", "wait 2");
+                // The open list's row follows every update: Pal goes offline, then comes back in his room.
+                Servers.GameServer.Push(pal.Replace("\"online\": true", "\"online\": false"));
+                run.Run("wait 1");
+                Servers.GameServer.Push(pal);
+                run.Run("wait 1");
 
                 // Pairs is owned (inventory), fast is not, private is free without an item.
                 string ask = Servers.GameServer.Log.Single(l => l.StartsWith("ext store.inventory") && l.Contains("lobby.pair.game"));
