@@ -208,12 +208,14 @@ namespace TaldaRio
 
         /// <summary>
         /// Pads args with "??" up to args.Length + paramsToAdd and retries. On failure it recurses
-        /// with paramsToAdd = toFormat.Length + 1, so the padding grows roughly geometrically: with
-        /// 1 arg, the array holds 2, then 4, then 8 items. Any failure other than too few args,
-        /// such as a malformed brace, keeps recursing.
+        /// with paramsToAdd = toFormat.Length + 1: with 1 arg, the array holds 2, then 4, then 6
+        /// items. Once the padding outgrows the template's length, as with a malformed brace that
+        /// fails for any count, the unformatted template is returned.
         /// </summary>
         string TryToFormat( string key, object[] args, int paramsToAdd = 1)
         {
+            if (paramsToAdd > localizations[key].Length)
+                return localizations[key];
             object[] toFormat = new object[args.Length + paramsToAdd];
             int i;
             for (i = 0; i < args.Length; i++)
