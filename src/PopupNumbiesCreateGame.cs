@@ -196,24 +196,24 @@ public class PopupNumbiesCreateGame : TaldaRio.Popup
     /// <summary>
     /// Splits the slider into numSlices steps across five coin bands. Each band uses a coarser step
     /// than the one before, and the maximum is capped near 99 slices. For example, with minCoins 50
-    /// and 2000 coins, the first band gives 2000/50 - 1 = 39 slices. That can be zero or negative
-    /// when coins are below 2 * minCoins, which makes Step infinite or negative.
+    /// and 2000 coins, the first band gives 2000/50 - 1 = 39 slices. Below 2 * minCoins coins there
+    /// are no slices, and the bet stays at minCoins.
     /// </summary>
     private void DrawBet()
     {
         long coins = gameClient.Player.UserVariables.Coins;
-        long numSlices = coins < minCoins * 100 ? (coins / minCoins) - 1 :
+        long numSlices = Math.Max(0, coins < minCoins * 100 ? (coins / minCoins) - 1 :
 					coins < minCoins * 180 ? ((coins - (minCoins * 20)) / (minCoins * 2)) + 20-1 :
 					coins < minCoins * 660 ? ((coins - (minCoins * 60)) / (minCoins * 10)) + 40-1 :
 					coins < minCoins * 1060 ? ((coins - (minCoins * 260)) / (minCoins * 20)) + 60-1 :
 					coins < minCoins * 4460 ? ((coins - (minCoins * 660)) / (minCoins * 200)) + 80-1 :
-					99;
+					99);
         
         slider = GetChildWidget<Slider>("Slider");
         
         slider.Max = 1.0f;
         slider.Continous = true;
-        slider.Step = 1.0f / numSlices;
+        slider.Step = 1.0f / Math.Max(1, numSlices);
         slider.UnitIncrementButtons = false;
 
         slider.OnValueChanged += (float oldValue, float newValue, float sanitizedValue) =>

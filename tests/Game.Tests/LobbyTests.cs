@@ -146,6 +146,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CreateGameWithLessThanTheLeastBetKeepsTheLeastBet()
+        {
+            using (GameRun run = new GameRun(Data(12) + (r => r.WriteData("gameserver.json", File.ReadAllText(Path.Combine(r.Data, "gameserver.json")).Replace(L(200000), L(3000))))))
+            {
+                Enter(run, "WorldWind");
+                run.Run("wait 1", "touch ButtonCreateGame", "wait 1", "touch Slider/ButtonLeft");
+                Assert.Equal(new[] { "5000" }, Texts(run, "PopupNumbiesCreateGame/LabelBetPrice"));
+                run.Run("touch ButtonRandomRival");
+                Sent(run, "ext room.new {\"coinsl\":5000,\"deep\":1,\"mode\":\"M2\",\"fast\":true,\"autoSelectSquaresAlone\":false}");
+            }
+        }
+
+        [Fact]
         public void CreateGameAgainstSuggestedRivalInvitesThenCreatesWithVs()
         {
             string opponents = "{\"params\": {\"opponents\": [{\"id\": " + L(3003) + ", \"nickname\": \"Suggested\", \"level\": 7, \"online\": true}]}}";
