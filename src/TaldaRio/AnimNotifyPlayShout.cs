@@ -25,9 +25,8 @@ namespace TaldaRio
             {
                 if (this.PlayShoutData.Loop)
                 {
-                    // With Loop set, triggering stops the named loop with a 0.25 second fade
-                    // rather than starting it.
-                    shouter.StopShoutLoop(this.PlayShoutData.Shout, true, 0.25f);
+                    // With Loop set, triggering starts the named loop; StopShout ends it.
+                    shouter.ShoutLoop(this.PlayShoutData.Shout);
                 }
                 else
                 {

@@ -15,6 +15,8 @@ namespace TaldaRio
 
         bool ShoutMusic(Enum shout, float volume = -1f);
 
+        AudioSource ShoutLoop(string shout);
+
         void StopShoutLoop(string shout, bool fade = true, float fateTime = 0.25f);
 
         bool IsMusicPlaying();
