@@ -211,12 +211,11 @@ namespace TaldaRio
             WWW www = null;
             try
             {
-                // Only remote URLs get the bundle_version parameter. The caller's urlParams
-                // dictionary is changed in place, so reusing it makes the next Add throw on the
-                // duplicate key.
+                // Only remote URLs get the bundle_version parameter, added to a copy so the
+                // caller's urlParams stay as they were.
                 if (!url.Contains("file://"))
                 {
-                    if (urlParams == null) urlParams = new Dictionary<string,string>();
+                    urlParams = urlParams == null ? new Dictionary<string,string>() : new Dictionary<string,string>(urlParams);
                     urlParams.Add("bundle_version", version.ToString());
                     url = url.BuildURL(urlParams);
                 }
@@ -265,11 +264,11 @@ namespace TaldaRio
                 }
                 if (onUpdate != null)
                     onUpdate(1.0f);
-                // With no onSuccess, a successful download falls into the else branch, so onError
-                // can be called with a null error.
-                if (www.error == null && onSuccess != null)
+                // A successful download without onSuccess reports nothing.
+                if (www.error == null)
                 {
-                    onSuccess(www.assetBundle);
+                    if (onSuccess != null)
+                        onSuccess(www.assetBundle);
                 }
                 else if (onError != null)
                 {
@@ -295,9 +294,10 @@ namespace TaldaRio
                 // twice.
                 if (activeRequests.Remove(www))
                 {
-                    if (www.error == null && onSuccess != null)
+                    if (www.error == null)
                     {
-                        onSuccess(www.text);
+                        if (onSuccess != null)
+                            onSuccess(www.text);
                     }
                     else if (onError != null)
                     {
