@@ -173,7 +173,7 @@ public class Friend
 
     /// <summary>
     /// Orders by week points, then total points, both descending. Ties are broken by Realname
-    /// ascending.
+    /// ascending, a missing one first.
     /// </summary>
     public int CompareRankingWeekPoints(Friend otherObject)
     {
@@ -181,7 +181,7 @@ public class Friend
         {
             if (TotalPoints == otherObject.TotalPoints)
             {
-                return Realname.CompareTo(otherObject.Realname);
+                return string.Compare(Realname, otherObject.Realname);
             }
             return otherObject.TotalPoints.CompareTo(TotalPoints);
         }

@@ -451,19 +451,19 @@ namespace TaldaRio
 		}
 
 		/// <summary>
-		/// Reads IsAffiliateApp directly; IsAffiliate below returns its negation, and both return
-		/// false when settings are missing.
+		/// Negates IsAffiliateApp; IsAffiliate below reads it directly, and both return false when
+		/// settings are missing.
 		/// </summary>
 		public static bool IsOriginalGame()
 		{
 			ProjectSettings settings = ProjectSettings.GetInstance();
-			return ((settings != null) && settings.GameSettings.AffiliateSettings.IsAffiliateApp);
+			return ((settings != null) && !settings.GameSettings.AffiliateSettings.IsAffiliateApp);
 		}
 
 		public static bool IsAffiliate()
 		{
 			ProjectSettings settings = ProjectSettings.GetInstance();
-			return ((settings != null) && !settings.GameSettings.AffiliateSettings.IsAffiliateApp);
+			return ((settings != null) && settings.GameSettings.AffiliateSettings.IsAffiliateApp);
 		}
 		#endregion
 	}

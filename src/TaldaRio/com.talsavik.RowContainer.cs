@@ -109,7 +109,7 @@ namespace TaldaRio
         public bool BuildGrid(int numCells, int rows = 2)
         {
             // The grid is only built when a template and a cell callback are set; OnInitFinished
-            // is also called unconditionally later, so it must be set too.
+            // is optional.
             if (rows <= 0 || numCells <= 0 || CellContent == null || OnCellInit == null)
                 return false;
 
@@ -184,7 +184,8 @@ namespace TaldaRio
             SortLength = Cells.Count;
             RefreshCells();
             IsBuilding = false;
-            OnInitFinished();
+            if (OnInitFinished != null)
+                OnInitFinished();
         }
 
         private void PerformSortCells()
